@@ -1,0 +1,26 @@
+using System.Data.SQLite;
+using System.IO;
+
+namespace PrivacyCore.Helper
+{
+    /// <summary>
+    /// The product's SQLite file at GetDBPath(); the schema shipped as Schema.sql is applied on
+    /// every open, creating what is missing.
+    /// </summary>
+    public static class DBHelper
+    {
+        public static SQLiteConnection Open()
+        {
+            string path = PrivacyCore.Instance.GetDBPath();
+            Directory.CreateDirectory(Path.GetDirectoryName(path.Replace('\\', Path.DirectorySeparatorChar)));
+            var connection = new SQLiteConnection("Data Source=" + path);
+            connection.Open();
+            using (var reader = new StreamReader(typeof(DBHelper).Assembly.GetManifestResourceStream("PrivacyCore.Schema.sql")))
+            using (var command = new SQLiteCommand(reader.ReadToEnd(), connection))
+            {
+                command.ExecuteNonQuery();
+            }
+            return connection;
+        }
+    }
+}

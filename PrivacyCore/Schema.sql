@@ -1,0 +1,4 @@
+CREATE TABLE IF NOT EXISTS Config (
+    Key TEXT PRIMARY KEY NOT NULL,
+    Value TEXT
+);
