@@ -2,3 +2,26 @@ CREATE TABLE IF NOT EXISTS Config (
     Key TEXT PRIMARY KEY NOT NULL,
     Value TEXT
 );
+CREATE TABLE IF NOT EXISTS Trackings (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Source TEXT,
+    Category TEXT,
+    DateTime REAL
+);
+CREATE TABLE IF NOT EXISTS Obfuscations (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AvatarID INTEGER,
+    AvatarName TEXT,
+    DateTime REAL
+);
+CREATE TABLE IF NOT EXISTS UAIntercept (
+    Browser INTEGER PRIMARY KEY NOT NULL,
+    UserAgent TEXT,
+    Plugins TEXT
+);
+CREATE TABLE IF NOT EXISTS Plugins (
+    Id INTEGER PRIMARY KEY NOT NULL,
+    Name TEXT,
+    FileName TEXT,
+    Description TEXT
+);

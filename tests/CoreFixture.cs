@@ -25,6 +25,7 @@ namespace PrivacyTests
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "local"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "roaming"));
+            Environment.SetEnvironmentVariable("appdata", Path.Combine(home, "roaming"));
             Environment.SetEnvironmentVariable("PRIVACYCORE_SERVER_URL", null);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + product, false);
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + product, false);

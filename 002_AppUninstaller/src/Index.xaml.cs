@@ -1,7 +1,6 @@
 using AppUninstaller.Helper;
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

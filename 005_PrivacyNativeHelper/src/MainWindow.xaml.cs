@@ -247,7 +247,7 @@ namespace PrivacyNativeHelper
 
                     string TrackingDetailsKey = string.Empty;
                     TrackingDetailsKey = string.Format("TrackignDetails{0}", App.Browser.Value);
-                    var obfuscationAvatarDetails = JsonConvert.DeserializeObject<ObfuscationAvatarDetails>(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(TrackingDetailsKey));
+                    var obfuscationAvatarDetails = JsonConvert.DeserializeObject<ObfuscationAvatarDetails>(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(TrackingDetailsKey).String());
 
                     if (obfuscationAvatarDetails != null)
                     {

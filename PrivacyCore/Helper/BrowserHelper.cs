@@ -30,8 +30,8 @@ namespace PrivacyCore.Helper
             {
                 { Browsers.GoogleChrome, ChromeUserData },
                 { Browsers.MozillaFirefox, AppData + @"\Mozilla\Firefox" },
-                { Browsers.Opera, Path.Combine(AppData, Path.GetDirectoryName(Constants.CookieLocations.OperaCookiePath)) },
-                { Browsers.InternetExplorer, Path.Combine(AppData, Constants.CookieLocations.IECookiePath) },
+                { Browsers.Opera, AppData + @"\Opera Software\Opera Stable" },
+                { Browsers.InternetExplorer, AppData + "\\" + Constants.CookieLocations.IECookiePath },
                 { Browsers.MicrosoftEdge, LocalAppData + Constants.CookieLocations.EdgeCookiePath }
             };
             var browsers = new List<BrowserDetail>();

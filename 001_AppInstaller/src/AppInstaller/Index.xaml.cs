@@ -1416,7 +1416,7 @@ namespace AppInstaller
                 }
 
                 //Tracking GA if install performing in silent mode
-                if (IsSilent)
+                if (App.IsInstallSilently)
                     PrivacyCore.PrivacyCore.Instance?.GAHelper?.EventActionCallout(screenName, eventCategoryScreen, eventActionGenClick, "silentinstall", string.Empty, new Dictionary<string, string>(), App.isProduction, App.appVersion, App.LatestAppVersion, Convert.ToString(App.languageDictionary["LanguageCode"]));
 
                 //Finalizing the Installation

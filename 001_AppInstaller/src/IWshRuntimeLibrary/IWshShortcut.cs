@@ -46,6 +46,8 @@ namespace IWshRuntimeLibrary
             set;
         }
 
+        void _VtblGap1_2(); // Hotkey get/set
+
         /// <summary>
         /// Uses the WSH form "path,index" to pick an icon within a file.
         /// </summary>
@@ -60,6 +62,8 @@ namespace IWshRuntimeLibrary
             set;
         }
 
+        void _VtblGap2_1(); // RelativePath set
+
         [DispId(0x3ed)]
         string TargetPath
         {
@@ -71,6 +75,8 @@ namespace IWshRuntimeLibrary
             set;
         }
 
+        void _VtblGap3_2(); // WindowStyle get/set
+
         [DispId(0x3ef)]
         string WorkingDirectory
         {
@@ -81,6 +87,8 @@ namespace IWshRuntimeLibrary
             [param: In, MarshalAs(UnmanagedType.BStr)]
             set;
         }
+
+        void _VtblGap4_1(); // Load
 
         /// <summary>
         /// Property changes reach the shortcut file only when Save is called.

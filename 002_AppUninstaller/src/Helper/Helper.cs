@@ -9,7 +9,7 @@ namespace AppUninstaller.Helper
     /// </summary>
     public static class Helper
     {
-        private static string EllaLioAPI_V2_URL = "https://api.vendor.example/api/v2/freemium";
+        private static string EllaLioAPI_V2_URL => PrivacyCore.PrivacyCore.Instance.GetServerUrl() + "/api/v2/freemium";
         /// <summary>
         /// Registry value holding queued events as "eventType-licenseState-epoch~" entries,
         /// appended one after another.
@@ -294,7 +294,7 @@ namespace AppUninstaller.Helper
                 {
                     try
                     {
-                        string URL = "https://api.vendor.example/api/v2/feedback";
+                        string URL = PrivacyCore.PrivacyCore.Instance.GetServerUrl() + "/api/v2/feedback";
 
                         if (!PrivacyCore.PrivacyCore.Instance.CommonHelper.CheckForInternetConnection())
                         {

@@ -33,7 +33,7 @@ namespace AppInstaller.Helper
         /// <summary>
         /// Endpoint that InstallEllaLioAPICallout_V2 posts to.
         /// </summary>
-        private static string EllaLioAPI_V2_URL = "https://api.example/api/v2/freemium";
+        private static string EllaLioAPI_V2_URL => PrivacyCore.PrivacyCore.Instance.GetServerUrl() + "/api/v2/freemium";
         #endregion
 
         #region Public/Private Function
@@ -137,7 +137,7 @@ namespace AppInstaller.Helper
                 {
                     try
                     {
-                        string apiurl = @"https://api.example/api/v2/feedback";
+                        string apiurl = PrivacyCore.PrivacyCore.Instance.GetServerUrl() + "/api/v2/feedback";
                         if (!PrivacyCore.PrivacyCore.Instance.CommonHelper.CheckForInternetConnection())
                             return;
 
