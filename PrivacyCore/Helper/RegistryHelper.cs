@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using System.Linq;
 
 namespace PrivacyCore.Helper
 {
@@ -32,7 +33,7 @@ namespace PrivacyCore.Helper
             {
                 using (var key = root.OpenSubKey(path, writable))
                 {
-                    return key?.GetValue(name);
+                    return key?.GetValue(NameIn(key, name));
                 }
             }
             catch (System.Exception ex)
@@ -42,13 +43,19 @@ namespace PrivacyCore.Helper
             }
         }
 
+        /// <summary>
+        /// The stored name that differs only in case, as Windows matches value names.
+        /// </summary>
+        private static string NameIn(RegistryKey key, string name) =>
+            key.GetValueNames().FirstOrDefault(n => string.Equals(n, name, System.StringComparison.OrdinalIgnoreCase)) ?? name;
+
         private static void SaveValue(RegistryKey root, string path, string name, object value)
         {
             try
             {
                 using (var key = root.CreateSubKey(path))
                 {
-                    key.SetValue(name, value.String());
+                    key.SetValue(NameIn(key, name), value.String());
                 }
             }
             catch (System.Exception ex)

@@ -1037,7 +1037,7 @@ namespace PrivacySDK.Lic
               {
                 Instance.LogHelper.Logger.Info("Checkpoint #3101-2");
                 var dtLocal = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)
-                  .AddSeconds(epochAtLicenseDisabledDbl);
+                  .AddSeconds(epochAtLicenseDisabledDbl).ToLocalTime();
                 var dtFor60daysAfterFromActivate = networkTime - dtLocal;
                 p_atlex = -(int) dtFor60daysAfterFromActivate.TotalDays;
 
@@ -1313,7 +1313,7 @@ namespace PrivacySDK.Lic
             else
             {
               var dtLocal = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)
-                .AddSeconds(epochAtLicenseDisabledDbl);
+                .AddSeconds(epochAtLicenseDisabledDbl).ToLocalTime();
               var dtFor60daysAfterFromActivate = DateTime.Now - dtLocal;
               p_atlex = -(int) dtFor60daysAfterFromActivate.TotalDays;
 
@@ -1453,7 +1453,7 @@ namespace PrivacySDK.Lic
       try
       {
         var result = Instance.CommonHelper.ActivationKeyValid(_activationKey);
-        if (!ActivationKey.NullOrWhitespace() && !result.NullOrWhitespace())
+        if (!ActivationKey.NullOrWhitespace() && result.NullOrWhitespace())
         {
           var IsProduction = Instance.RegistryHelper.GetHKCUKeyValue("IsProduction")
             .String();
