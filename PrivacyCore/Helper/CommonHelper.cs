@@ -86,7 +86,7 @@ namespace PrivacyCore.Helper
         public string GetOSInfo()
         {
             var version = Environment.OSVersion.Version;
-            string name = version.Major == 5 ? "Windows XP" : version.Major == 6 && version.Minor == 0 ? "Windows Vista" :
+            string name = Environment.OSVersion.Platform != PlatformID.Win32NT ? Environment.OSVersion.Platform.ToString() : version.Major == 5 ? "Windows XP" : version.Major == 6 && version.Minor == 0 ? "Windows Vista" :
                           version.Major == 6 && version.Minor == 1 ? "Windows 7" : version.Major == 6 && version.Minor == 2 ? "Windows 8" :
                           version.Major == 6 && version.Minor == 3 ? "Windows 8.1" : version.Major == 10 ? "Windows 10" : Environment.OSVersion.Platform.ToString();
             return name + " " + version;
