@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
 using System;
 using System.IO;
@@ -27,9 +28,9 @@ namespace PrivacyTests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "roaming"));
             Environment.SetEnvironmentVariable("appdata", Path.Combine(home, "roaming"));
             Environment.SetEnvironmentVariable("PRIVACYCORE_SERVER_URL", null);
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + product, false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + product, false);
             PrivacyCore.PrivacyCore.Instance.InitializeProduct(product);
+            Registry.CurrentUser.DeleteSubKeyTree(RegistryHelper.HKCUPath, false);
+            Registry.LocalMachine.DeleteSubKeyTree(RegistryHelper.HKLMPath, false);
             return home;
         }
     }

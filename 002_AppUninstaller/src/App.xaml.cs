@@ -91,8 +91,8 @@ namespace AppUninstaller
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Configure(Path.Combine(Path.GetTempPath(), appName + "Uninstall"));
                 message = "Uninstaller started: " + string.Join(" ", args) + Environment.NewLine + "Product: " + appName + message;
 
-                HKCU = Registry.CurrentUser.OpenSubKey(@"Software\" + appName);
-                HKLM = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + appName);
+                HKCU = Registry.CurrentUser.OpenSubKey(RegistryHelper.HKCUPath);
+                HKLM = Registry.LocalMachine.OpenSubKey(RegistryHelper.HKLMPath);
 
                 SetLanguageDictionary(PrivacyCore.PrivacyCore.Instance.GetLanguageCode());
             }

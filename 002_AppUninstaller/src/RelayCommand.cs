@@ -82,66 +82,11 @@ namespace AppUninstaller
     }
 
     /// <summary>
-    /// Wraps a parameterless delegate as a WPF command; the command parameter is ignored.
-    /// Exceptions are passed to App.UpdateMessageFromException like RelayCommand<T>.
+    /// RelayCommand&lt;T&gt; over a parameterless delegate; the command parameter is ignored.
     /// </summary>
-    public class RelayCommand : System.Windows.Input.ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        #region Constructors
-        public RelayCommand(Action executeMethod)
-        { TargetExecuteMethod = executeMethod; }
-
-        public RelayCommand(Action executeMethod, Func<bool> canExecuteMethod)
-        { TargetExecuteMethod = executeMethod; TargetCanExecuteMethod = canExecuteMethod; }
-        #endregion
-
-        #region Private Properties
-        Action TargetExecuteMethod;
-        Func<bool> TargetCanExecuteMethod;
-        #endregion
-
-        #region ICommand Members
-
-        public event EventHandler CanExecuteChanged = (o, e) =>
-        { };
-
-        public void RaiseCanExecuteChanged()
-        {
-            try
-            {
-                this.CanExecuteChanged(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                App.UpdateMessageFromException(ex, "RelayCommand => RaiseCanExecuteChanged");
-            }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            try
-            {
-                return TargetCanExecuteMethod == null || TargetCanExecuteMethod();
-            }
-            catch (Exception ex)
-            {
-                App.UpdateMessageFromException(ex, "RelayCommand => CanExecute");
-                return false;
-            }
-        }
-
-        public void Execute(object parameter)
-        {
-            try
-            {
-                if (TargetExecuteMethod != null)
-                    TargetExecuteMethod();
-            }
-            catch (Exception ex)
-            {
-                App.UpdateMessageFromException(ex, "RelayCommand => Execute");
-            }
-        }
-        #endregion
+        public RelayCommand(Action executeMethod) : base(parameter => executeMethod())
+        { }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Data.SQLite;
 using System.IO;
 
@@ -21,6 +22,28 @@ namespace PrivacyCore.Helper
                 command.ExecuteNonQuery();
             }
             return connection;
+        }
+
+        /// <summary>
+        /// Runs a query, handing each row to <paramref name="row"/>; a failure is logged.
+        /// </summary>
+        internal static void Query(string sql, Action<SQLiteCommand> bind, Action<SQLiteDataReader> row)
+        {
+            try
+            {
+                using (SQLiteConnection con = Open())
+                using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
+                {
+                    bind(cmd);
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            row(reader);
+                }
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
+            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using PrivacyCore.Models;
 using PrivacyCore.Models.Enum;
 using System;
-using System.Data.SQLite;
 
 namespace PrivacyCore.Helper
 {
@@ -17,30 +16,16 @@ namespace PrivacyCore.Helper
         /// </summary>
         public UAIntercept GetUAIntercept(Browsers browser)
         {
-            try
-            {
-                using (SQLiteConnection con = DBHelper.Open())
-                using (SQLiteCommand cmd = new SQLiteCommand("SELECT UserAgent, Plugins FROM UAIntercept WHERE Browser = @browser", con))
+            UAIntercept intercept = null;
+            // Stored by the enum's number, so the aliases (Chrome/GoogleChrome ...) read one row.
+            DBHelper.Query("SELECT UserAgent, Plugins FROM UAIntercept WHERE Browser = @browser",
+                cmd => cmd.Parameters.AddWithValue("@browser", (int)browser),
+                r => intercept = new UAIntercept
                 {
-                    // Stored by the enum's number, so the aliases (Chrome/GoogleChrome ...) read one row.
-                    cmd.Parameters.AddWithValue("@browser", (int)browser);
-                    using (SQLiteDataReader reader = cmd.ExecuteReader())
-                    {
-                        if (!reader.Read())
-                            return null;
-                        return new UAIntercept
-                        {
-                            UserAgent = reader["UserAgent"] as string,
-                            Plugins = reader["Plugins"] as string ?? string.Empty
-                        };
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-                return null;
-            }
+                    UserAgent = r["UserAgent"] as string,
+                    Plugins = r["Plugins"] as string ?? string.Empty
+                });
+            return intercept;
         }
 
         /// <summary>
@@ -48,31 +33,17 @@ namespace PrivacyCore.Helper
         /// </summary>
         public Plugin GetPluginByID(int id)
         {
-            try
-            {
-                using (SQLiteConnection con = DBHelper.Open())
-                using (SQLiteCommand cmd = new SQLiteCommand("SELECT Id, Name, FileName, Description FROM Plugins WHERE Id = @id", con))
+            Plugin plugin = null;
+            DBHelper.Query("SELECT Id, Name, FileName, Description FROM Plugins WHERE Id = @id",
+                cmd => cmd.Parameters.AddWithValue("@id", id),
+                r => plugin = new Plugin
                 {
-                    cmd.Parameters.AddWithValue("@id", id);
-                    using (SQLiteDataReader reader = cmd.ExecuteReader())
-                    {
-                        if (!reader.Read())
-                            return null;
-                        return new Plugin
-                        {
-                            Id = Convert.ToInt32(reader["Id"]),
-                            Name = reader["Name"] as string,
-                            FileName = reader["FileName"] as string,
-                            Description = reader["Description"] as string
-                        };
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-                return null;
-            }
+                    Id = Convert.ToInt32(r["Id"]),
+                    Name = r["Name"] as string,
+                    FileName = r["FileName"] as string,
+                    Description = r["Description"] as string
+                });
+            return plugin;
         }
     }
 }

@@ -9,9 +9,9 @@ namespace PrivacyCore.Helper
     /// </summary>
     public class RegistryHelper
     {
-        private static string HKCUPath => @"Software\" + PrivacyCore.Instance.GetAppName();
+        public static string HKCUPath => @"Software\" + PrivacyCore.Instance.GetAppName();
 
-        private static string HKLMPath => @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + PrivacyCore.Instance.GetAppName();
+        public static string HKLMPath => @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + PrivacyCore.Instance.GetAppName();
 
         public object GetHKCUKeyValue(string name) => GetValue(Registry.CurrentUser, HKCUPath, name, false);
 

@@ -1,7 +1,6 @@
 using PrivacyCore.Models.Helpers;
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 
 namespace PrivacyCore.Helper
 {
@@ -18,7 +17,7 @@ namespace PrivacyCore.Helper
         public List<Trackings> GetTrackersMinutesBefore(int minutes)
         {
             var list = new List<Trackings>();
-            Query("SELECT Id, Source, Category, DateTime FROM Trackings WHERE DateTime >= @since ORDER BY DateTime DESC, Id DESC",
+            DBHelper.Query("SELECT Id, Source, Category, DateTime FROM Trackings WHERE DateTime >= @since ORDER BY DateTime DESC, Id DESC",
                 cmd => cmd.Parameters.AddWithValue("@since", Since(minutes)),
                 r => list.Add(new Trackings
                 {
@@ -40,7 +39,7 @@ namespace PrivacyCore.Helper
             if (count <= 0)
                 return list;
             // With MAX() SQLite takes the bare Category from the row holding the latest DateTime.
-            Query("SELECT Source, Category, COUNT(*) AS Hits, MAX(DateTime) AS Latest FROM Trackings WHERE DateTime >= @since AND Source IS NOT NULL " +
+            DBHelper.Query("SELECT Source, Category, COUNT(*) AS Hits, MAX(DateTime) AS Latest FROM Trackings WHERE DateTime >= @since AND Source IS NOT NULL " +
                   "GROUP BY Source ORDER BY Hits DESC, Latest DESC LIMIT @count",
                 cmd =>
                 {
@@ -64,7 +63,7 @@ namespace PrivacyCore.Helper
             var list = new List<Obfuscations>();
             if (count <= 0)
                 return list;
-            Query("SELECT Id, AvatarID, AvatarName, DateTime FROM Obfuscations ORDER BY DateTime DESC, Id DESC LIMIT @count",
+            DBHelper.Query("SELECT Id, AvatarID, AvatarName, DateTime FROM Obfuscations ORDER BY DateTime DESC, Id DESC LIMIT @count",
                 cmd => cmd.Parameters.AddWithValue("@count", count),
                 r => list.Add(new Obfuscations
                 {
@@ -79,24 +78,5 @@ namespace PrivacyCore.Helper
         private static double Since(int minutes) => DateTime.Now.AddMinutes(-minutes).LocalToEpochNoNull();
 
         private static DateTime ToLocal(object epoch) => epoch is DBNull ? DateTime.MinValue : Convert.ToDouble(epoch).EpochToLocalNoNull();
-
-        private static void Query(string sql, Action<SQLiteCommand> bind, Action<SQLiteDataReader> row)
-        {
-            try
-            {
-                using (SQLiteConnection con = DBHelper.Open())
-                using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
-                {
-                    bind(cmd);
-                    using (SQLiteDataReader reader = cmd.ExecuteReader())
-                        while (reader.Read())
-                            row(reader);
-                }
-            }
-            catch (Exception ex)
-            {
-                PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-            }
-        }
     }
 }

@@ -100,7 +100,7 @@ namespace AppInstaller
 
                 try
                 {
-                    HKCU = Registry.CurrentUser.CreateSubKey(@"Software\" + ProductName);
+                    HKCU = Registry.CurrentUser.CreateSubKey(RegistryHelper.HKCUPath);
                 }
                 catch (Exception ex)
                 {
@@ -110,17 +110,17 @@ namespace AppInstaller
                 {
                     // Created when missing, so a fresh install has a key for MakeRegistryEntries;
                     // without write access it is only opened (null when absent).
-                    HKLM = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + ProductName);
+                    HKLM = Registry.LocalMachine.CreateSubKey(RegistryHelper.HKLMPath);
                 }
                 catch (Exception ex)
                 {
                     Helper.Helper.WriteException(ex, "Application_Startup => HKLM", TempPath);
-                    HKLM = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + ProductName);
+                    HKLM = Registry.LocalMachine.OpenSubKey(RegistryHelper.HKLMPath);
                 }
 
                 if (string.IsNullOrWhiteSpace(Convert.ToString(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKCUKeyValue("GUID"))))
                 {
-                    PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("GUID", Guid.NewGuid().ToString());
+                    PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("GUID", PrivacyCore.PrivacyCore.Instance.CommonHelper.GetRandomString());
                     GUIDCreated = true;
                 }
 
