@@ -2,6 +2,7 @@ using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
 using PrivacySDK.Lic;
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -259,6 +260,25 @@ namespace PrivacyTests
             Reset("ABCD-1234");
             Assert.Equal(License.Free, LicenseHelper.ProcessActivationKeyFromRegistry("bad key!", License.Free));
             Assert.Null(Reg("epochAtLicenseActivate"));
+        }
+
+        [Fact]
+        public void EpochSavedOnGermanMachineReadsBackWhole()
+        {
+            Sandbox.NewHome(Products.Antitrack);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                double epoch = 1796960502.30837;
+                Core.RegistryHelper.SaveHKCUKeyValue("epochAtInstall", epoch);
+                decimal.TryParse(Convert.ToString(Core.RegistryHelper.GetHKCUKeyValue("epochAtInstall")), out decimal read);
+                Assert.Equal((int)epoch, decimal.ToInt32(read));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

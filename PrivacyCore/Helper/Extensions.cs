@@ -12,9 +12,9 @@ namespace PrivacyCore.Helper
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
-        /// The value as text; null gives an empty string.
+        /// The value as text in the machine's culture, as the parts read it back; null gives an empty string.
         /// </summary>
-        public static string String(this object value) => Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
+        public static string String(this object value) => Convert.ToString(value) ?? string.Empty;
 
         public static string LTString(this object value) => value.String().ToLower().Trim();
 
@@ -30,7 +30,7 @@ namespace PrivacyCore.Helper
         /// Null when the text is not a number.
         /// </summary>
         public static DateTime? EpochToLocal(this string epoch) =>
-            double.TryParse(epoch, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds) ? seconds.EpochToLocalNoNull() : (DateTime?)null;
+            double.TryParse(epoch, NumberStyles.Float, CultureInfo.CurrentCulture, out double seconds) ? seconds.EpochToLocalNoNull() : (DateTime?)null;
 
         public static DateTime EpochToLocalNoNull(this double epoch) => Epoch.AddSeconds(epoch).ToLocalTime();
 
