@@ -87,12 +87,17 @@ namespace PrivacyTests
             Assert.Equal(3, counts.TotalCookies);
         }
 
-        [Fact]
-        public void ClearingOneBrowserSavesSelectionAndKeepsWhitelistedHosts()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]     // no user whitelist: the default one still keeps its hosts
+        public void ClearingOneBrowserSavesSelectionAndKeepsWhitelistedHosts(bool userWhitelist)
         {
             Sandbox.NewHome();
             string store = ChromeStore("a.com", "b.com", "keep.org", "mail.keep.org");
-            Lines(Core.WhitelistHelper.GetCookieWhitelistPath(), "keep.org|1700000000");
+            if (userWhitelist)
+                Lines(Core.WhitelistHelper.GetCookieWhitelistPath(), "keep.org|1700000000");
+            else
+                Lines(Core.GetDefaultCookieWhitelistPath(), "keep.org");
 
             int cleared = new BrowserCookieHelper().ClearSelectedContent(new List<BrowserAttribute> { BrowserAttribute.HTTPCookies }, Browsers.Chrome, new { HTTPCookies = true }, true);
 
@@ -140,6 +145,8 @@ namespace PrivacyTests
             {
                 Thread.Sleep(200);
                 Assert.False(new BrowserCookieHelper().ClearBrowserHistoryAndStoredData(attributes, "chrome.exe"));
+                // Nothing was removed, so nothing is reported as cleared.
+                Assert.Equal(0, new BrowserCookieHelper().ClearSelectedContent(attributes, Browsers.Chrome, new { HTTPCookies = true }, true));
                 Assert.Equal(new[] { "a.com" }, Hosts(store));
                 browser.Kill();
                 browser.WaitForExit();

@@ -649,8 +649,7 @@ namespace PrivacySDK.Helper
                 string filePath = PrivacyCore.PrivacyCore.Instance?.WhitelistHelper.GetCookieWhitelistPath();
                 string DefaultfilePath = PrivacyCore.PrivacyCore.Instance?.GetDefaultCookieWhitelistPath();
 
-                // The default list is merged only when the user whitelist file exists. If the user
-                // file is missing, the result is empty and nothing is protected from deletion.
+                // The default list is merged whether or not the user whitelist file exists.
                 if (File.Exists(filePath))
                 {
                     CookieWhitelist = File.ReadAllLines(filePath).ToList();
@@ -660,12 +659,12 @@ namespace PrivacySDK.Helper
                     CookieWhitelist = CookieWhitelist.Where(c => c != null)
                         .Select(c => c.Split('|').FirstOrDefault())
                         .ToList();
+                }
 
-                    if (File.Exists(DefaultfilePath))
-                    {
-                        List<string> DefaultListEntry = File.ReadAllLines(DefaultfilePath).ToList();
-                        CookieWhitelist = CookieWhitelist.Union(DefaultListEntry).ToList();
-                    }
+                if (File.Exists(DefaultfilePath))
+                {
+                    List<string> DefaultListEntry = File.ReadAllLines(DefaultfilePath).ToList();
+                    CookieWhitelist = CookieWhitelist.Union(DefaultListEntry).ToList();
                 }
 
                 CookieWhitelist = CookieWhitelist.Where(c => c != null)
@@ -2128,8 +2127,8 @@ namespace PrivacySDK.Helper
 
                 // The result is never negative. For example, 120 cookies before and 80 after gives
                 // 40. If the count after clearing is equal or higher (say 120 before, 125 after),
-                // the count taken before clearing is returned instead.
-                return val - corval <= 0 ? val : val - corval;
+                // nothing was cleared and 0 is returned.
+                return val - corval <= 0 ? 0 : val - corval;
             }
             catch (Exception ex)
             {

@@ -163,13 +163,13 @@ namespace PrivacySDK.Helper
                 var cookieWhitelists = PrivacyCore.PrivacyCore.Instance?.WhitelistHelper?.GetCookieWhitelistFromFile();
                 // The whitelist penalty is 2 points per entry and is capped at 10: 3 entries cost
                 // 6, and 5 or more entries cost 10.
-                if (cookieWhitelists.Length > 5)
+                if (cookieWhitelists?.Length > 5)
                 {
                     score -= 10;
                 }
                 else
                 {
-                    score -= (cookieWhitelists.Length) * 2;
+                    score -= (cookieWhitelists?.Length ?? 0) * 2;
                 }
                 // Deductions can exceed what was added, so the result is kept at zero or above.
                 score = score < 0 ? 0 : score;
@@ -346,7 +346,7 @@ namespace PrivacySDK.Helper
                 }
                 else
                 {
-                    score -= (cookieWhitelists?.Length) * 2;
+                    score -= (cookieWhitelists?.Length ?? 0) * 2;
                 }
                 score = score < 0 ? 0 : score;
                 // Stored under "PrivacyScore" in HKCU only after the score has been clamped; the

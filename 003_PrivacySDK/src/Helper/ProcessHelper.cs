@@ -53,14 +53,15 @@ namespace PrivacySDK.Helper
                     {
                         if (Path.IsPathRooted(filterLocationPath) && File.Exists(filterLocationPath))
                         {
-                            FilterProcessID = Process.Start(new ProcessStartInfo()
+                            using (Process filter = Process.Start(new ProcessStartInfo()
                             {
                                 CreateNoWindow = true,
                                 UseShellExecute = false,
                                 WindowStyle = ProcessWindowStyle.Hidden,
                                 Arguments = "--pn=" + PrivacyCore.PrivacyCore.Instance.Product.String() + " --test=false",
                                 FileName = filterLocationPath
-                            }).Id;
+                            }))
+                                FilterProcessID = filter.Id;
                             // Gives the filter half a second to come up before the caller carries
                             // on.
                             Thread.Sleep(500);
@@ -95,14 +96,15 @@ namespace PrivacySDK.Helper
                     // started again.
                     if (!isProcessAvailble)
                     {
-                        FilterProcessID = Process.Start(new ProcessStartInfo()
+                        using (Process filter = Process.Start(new ProcessStartInfo()
                         {
                             CreateNoWindow = true,
                             UseShellExecute = false,
                             WindowStyle = ProcessWindowStyle.Hidden,
                             Arguments = "--pn=" + PrivacyCore.PrivacyCore.Instance.Product.String() + " --test=false",
                             FileName = filterLocationPath
-                        }).Id;
+                        }))
+                            FilterProcessID = filter.Id;
                         Thread.Sleep(500);
                     }
                 }
@@ -132,9 +134,10 @@ namespace PrivacySDK.Helper
                 {
                     // Stopping is a signal, not a kill: the filter waits on this named event and
                     // closes itself once it is set. The event is created here if it does not exist
-                    // yet, and the call returns true without waiting for the exit.
-                    EventWaitHandle notEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose());
-                    notEvent.Set();
+                    // yet and closed again once set, and the call returns true without waiting for
+                    // the exit.
+                    using (EventWaitHandle notEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose()))
+                        notEvent.Set();
                 }
                 else
                 {
@@ -174,6 +177,7 @@ namespace PrivacySDK.Helper
                     // Disabling writes a single space instead of deleting the value, so the Run
                     // entry stays present but empty.
                     taskScheduler.SetValue("CalriVo", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\CalriVoStart.lnk\"" : " ");
+                    taskScheduler.Close();
                 }
                 else
                 {
@@ -210,6 +214,7 @@ namespace PrivacySDK.Helper
                         // killed; a slow schtasks could still be running at that point.
                         Thread.Sleep(500);
                         process.Kill();
+                        process.Close();
                     }
                 }
             }
