@@ -124,11 +124,6 @@ namespace AppInstaller
                     GUIDCreated = true;
                 }
 
-                // A silent upgrade without -d keeps the installed folder (Index's Initialized
-                // handler reads destination before it knows the app exists).
-                if (CheckAppExists() && IsInstallSilently && string.IsNullOrWhiteSpace(destination))
-                    destination = InstallLocation;
-
                 // The -l language wins; otherwise the stored one, the machine's, then English.
                 if (!int.TryParse(language, out int languageCode) || languageCode == 0)
                     languageCode = Helper.Helper.GetDefaultLanguageCode();

@@ -471,13 +471,14 @@ namespace AppInstaller
                 else
                     selectedPathToInstallApp = string.Empty;
 
-                // The install path from the command line is captured before InitializeComponent,
-                // because the Initialized handler may already read it in silent mode.
+                // The install path from the command line and isAppExists are captured before
+                // InitializeComponent, because the Initialized handler may already read them in
+                // silent mode.
+                isAppExists = ((App)Application.Current).CheckAppExists();
                 InitializeComponent();
                 // Bindings in Index.xaml resolve against this window, so the bound properties must
                 // be set after this line to reach the UI.
                 DataContext = this;
-                isAppExists = ((App)Application.Current).CheckAppExists();
 
                 if (!App.IsInstallSilently)
                 {
@@ -1070,7 +1071,7 @@ namespace AppInstaller
                         // again, for example after a language change, reloads it.
                         richTextBox.Text = string.Empty;
 
-                        using (StreamReader reader = new StreamReader(eula, System.Text.Encoding.UTF7))
+                        using (StreamReader reader = new StreamReader(eula, System.Text.Encoding.UTF8))
                         {
                             this.RichTextBox.AppendText(reader.ReadToEnd());
                         }
@@ -1660,9 +1661,10 @@ namespace AppInstaller
                 machineConfig = string.IsNullOrWhiteSpace(machineConfig) ? string.Empty : machineConfig;
                 if (machineConfig.IndexOf("Windows XP", StringComparison.InvariantCultureIgnoreCase) > -1 || machineConfig.IndexOf("Vista", StringComparison.InvariantCultureIgnoreCase) > -1)
                 {
-                    // On XP and Vista no scheduled task is made. The Run key gets a value pointing
-                    // at the FooStart.lnk shortcut in the install folder. The Wow6432Node view is
-                    // tried first, and the native key is the fallback.
+                    // On XP and Vista no scheduled task is made. The FooStart.lnk shortcut is made
+                    // in the install folder and the Run key gets a value pointing at it. The
+                    // Wow6432Node view is tried first, and the native key is the fallback.
+                    AddShortcutForStart();
                     var rkApp = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run", true);
                     if (rkApp == null)
                     {
@@ -1892,7 +1894,9 @@ namespace AppInstaller
         {
             try
             {
-                if (Directory.Exists(localAppDataTempDirPath))
+                // Only what came since the last write is appended; a tick with nothing new writes
+                // nothing.
+                if (Directory.Exists(localAppDataTempDirPath) && !string.IsNullOrWhiteSpace(message))
                 {
                     installerLogFilePath = localAppDataTempDirPath + @"\" + "instErrorLog.txt";
                     // The log is written only when the local app data temp folder already exists.
@@ -1901,6 +1905,7 @@ namespace AppInstaller
                         File.Create(installerLogFilePath).Dispose();
 
                     File.AppendAllText(installerLogFilePath, Environment.NewLine + message.Trim());
+                    message = string.Empty;
                 }
             }
             catch (Exception ex)
@@ -2045,7 +2050,7 @@ namespace AppInstaller
         private void Window_Initialized(object sender, EventArgs e)
         {
           // Initialized is raised while InitializeComponent loads the XAML. This handler therefore
-          // runs before the constructor sets DataContext and reads isAppExists.
+          // runs before the constructor sets DataContext, after it reads isAppExists.
           if(App.IsInstallSilently)
             {
                 this.Visibility = Visibility.Hidden;

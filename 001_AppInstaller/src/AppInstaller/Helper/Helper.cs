@@ -47,9 +47,9 @@ namespace AppInstaller.Helper
         {
             try
             {
-                var machineRoot = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.MachineName);
-                var installPath = (softwareName == "SqlCE") ? (machineRoot).OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server Compact Edition\v4.0\ENU") : (machineRoot).OpenSubKey(@"SOFTWARE\Classes\Installer\Dependencies\{e2803110-78b3-4664-a479-3611a381656a}");
-                return installPath != null;
+                using (var machineRoot = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.MachineName))
+                using (var installPath = (softwareName == "SqlCE") ? (machineRoot).OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server Compact Edition\v4.0\ENU") : (machineRoot).OpenSubKey(@"SOFTWARE\Classes\Installer\Dependencies\{e2803110-78b3-4664-a479-3611a381656a}"))
+                    return installPath != null;
             }
             catch (Exception ex)
             {
@@ -87,6 +87,9 @@ namespace AppInstaller.Helper
                 processInfo.RedirectStandardError = processInfo.RedirectStandardOutput = true;
                 using (Process exeProcess = Process.Start(processInfo))
                 {
+                    // The redirected output is drained, so a full pipe cannot stall the installer.
+                    exeProcess.BeginOutputReadLine();
+                    exeProcess.BeginErrorReadLine();
                     if (!exeProcess.HasExited)
                     {
                         exeProcess.CloseMainWindow();
@@ -257,6 +260,9 @@ namespace AppInstaller.Helper
                         // both are blank the value is "Unlicensed".
                         string _licenseType = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("LicenseType")) : _licenseState.Trim();
                         _licenseType = string.IsNullOrEmpty(_licenseType) ? "Unlicensed" : _licenseType;
+                        // Queue entries keep the type as it came in, so a retry passes it back and
+                        // its entry is found again.
+                        string queuedLicenseType = _licenseType;
                         // The queue is read before any branch, so each append below extends the
                         // existing list instead of replacing it.
                         string _PendingV2API = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue(Helper.Pending));
@@ -282,8 +288,8 @@ namespace AppInstaller.Helper
                                 var userEmail = PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("UserEmail").String();
                                 userEmail = string.IsNullOrWhiteSpace(userEmail) ? string.Empty : userEmail.ToEscapeDataString();
                                 string guid = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("GUID"));
-                                // "disabled" in any letter case is reported as FreeLimited, both
-                                // in the request and in any queue entry written after this point.
+                                // "disabled" in any letter case is reported as FreeLimited in the
+                                // request.
                                 if (!string.IsNullOrWhiteSpace(_licenseType) && _licenseType.ToLower() == "disabled")
                                     _licenseType = "FreeLimited";
                                 _licenseType = _licenseType.ToEscapeDataString();
@@ -343,7 +349,7 @@ namespace AppInstaller.Helper
                                         {
                                             // Only entries whose text matches exactly are removed,
                                             // and Replace drops every copy of that text.
-                                            string removedValues = $"{eventType}-{_licenseType}-{epochTime}~";
+                                            string removedValues = $"{eventType}-{queuedLicenseType}-{epochTime}~";
                                             _PendingV2API = _PendingV2API.Replace(removedValues, "");
                                             // An emptied queue is stored as an empty string, not
                                             // deleted.
@@ -355,7 +361,7 @@ namespace AppInstaller.Helper
                                     {
                                         if (!isPending)
                                         {
-                                            _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, _licenseType, App.currentDatetime.LocalToEpochNoNull());
+                                            _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
                                             PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
                                         }
                                     }
@@ -369,7 +375,7 @@ namespace AppInstaller.Helper
                             //OfflineLicense
                             if (!isPending)
                             {
-                                _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, _licenseType, App.currentDatetime.LocalToEpochNoNull());
+                                _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
                                 PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
                             }
 
