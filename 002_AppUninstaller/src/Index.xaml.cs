@@ -652,7 +652,7 @@ namespace AppUninstaller
                     // RegistryKey.Name is a full path starting with HKEY_LOCAL_MACHINE\, while
                     // DeleteSubKey expects a path relative to LocalMachine. DeleteSubKey throws if
                     // the key still has subkeys; that lands in the outer catch, which then skips
-                    // the shortcuts and the shutdown.
+                    // the shortcuts and ends the program with exit code 1.
                     Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(App.HKLM.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
                     FileDeleting = Removing + " " + App.HKLM.Name;
                 }
@@ -700,6 +700,9 @@ namespace AppUninstaller
             {
                 App.UpdateMessageFromException(ex,"RemoveFiles");
                 FileDeleting = string.Empty;
+                // A failed removal still ends the program, as a cancelled one does, so the window
+                // is not left open with no way to close it.
+                this.Dispatcher.Invoke(new Action(() => Application.Current.Shutdown(1)));
             }
         }
 

@@ -30,6 +30,9 @@ namespace AppUninstaller.Helper
             try
             {
                 string licenseState = string.Empty;
+                // The state as it came in: queue entries keep it, so a retry passes it back and
+                // its entry is found again.
+                string queuedLicenseState = string.Empty;
                 string pending = string.Empty;
 
                 void senEllalioAPIRequest()
@@ -41,6 +44,7 @@ namespace AppUninstaller.Helper
                         // A non-blank licence state passed in wins over the stored LicenseType.
                         // Null, empty or whitespace falls back to the registry.
                         licenseState = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("LicenseType")) : _licenseState.Trim();
+                        queuedLicenseState = licenseState;
 
                         // The queue is read afresh on each call so that an append keeps the
                         // earlier entries.
@@ -157,11 +161,11 @@ namespace AppUninstaller.Helper
                                 {
                                     // Only a call that carries epochTime removes a queue entry.
                                     // The entry is found by rebuilding its text, so eventType,
-                                    // licenseState and epochTime must match the queued text
-                                    // exactly.
+                                    // the state as passed in and epochTime must match the queued
+                                    // text exactly.
                                     if (epochTime.HasValue)
                                     {
-                                        string postPending = $"{eventType}-{licenseState}-{epochTime}~";
+                                        string postPending = $"{eventType}-{queuedLicenseState}-{epochTime}~";
 
                                         pending = pending.Replace(postPending, "");
                                         // An emptied queue is stored as an empty string.
@@ -173,7 +177,7 @@ namespace AppUninstaller.Helper
                                 {
                                     if (!isPending)
                                     {
-                                        pending += $"{eventType}-{licenseState}-{PrivacyCore.Helper.Extensions.LocalToEpochNoNull(DateTime.Now)}~";
+                                        pending += $"{eventType}-{queuedLicenseState}-{PrivacyCore.Helper.Extensions.LocalToEpochNoNull(DateTime.Now)}~";
                                         PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                                     }
                                 }
@@ -186,7 +190,7 @@ namespace AppUninstaller.Helper
                         // queue the event unless isPending is set.
                         if (!isPending)
                         {
-                            pending += $"{eventType}-{licenseState}-{PrivacyCore.Helper.Extensions.LocalToEpochNoNull(DateTime.Now)}~";
+                            pending += $"{eventType}-{queuedLicenseState}-{PrivacyCore.Helper.Extensions.LocalToEpochNoNull(DateTime.Now)}~";
                             PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                         }
                     }
@@ -362,7 +366,7 @@ namespace AppUninstaller.Helper
                     }
                     catch (Exception ex)
                     {
-
+                        App.UpdateMessageFromException(ex, "SendFeedback");
                     }
                 });
             }
