@@ -149,7 +149,7 @@ namespace PrivacyNativeHelper
                     response.Browser = App.Browser.String();
                     // Plugins is a comma-separated list of ids. Empty, non-numeric and unknown ids
                     // are skipped.
-                    FinalPlugins.AddRange(uaData.Plugins?.Split(',').ToList());
+                    FinalPlugins.AddRange(uaData.Plugins?.Split(',').ToList() ?? new List<string>());
                     foreach (var item in FinalPlugins)
                     {
                         int id;
@@ -204,7 +204,7 @@ namespace PrivacyNativeHelper
                         // 30 × 24 × 60 = 43200 minutes.
                         var monthDateTime = PrivacyCore.PrivacyCore.Instance.TrackingHelper.GetTrackersMinutesBefore(30 * 24 * 60); // last 30 days
                         var tempTrackers = monthDateTime?.Where(t => (t.Source?.ToLower().Contains(response.Domain) == true) || (t.Source?.ToLower().Contains(response.Domain) == true))?.ToList() ?? null;
-                        trackers = tempTrackers.ToList();
+                        trackers = tempTrackers ?? trackers;
                         var CurrentDomainTracker = tempTrackers?.OrderByDescending(o => o.DateTime)?.FirstOrDefault() ?? null;
                         if (CurrentDomainTracker != null)
                         {
@@ -240,8 +240,9 @@ namespace PrivacyNativeHelper
                     }
                     else
                     {
-                        // Matches entries that begin with the domain, with no separator required.
-                        response.Whitelisted = PrivacyCore.PrivacyCore.Instance.WhitelistHelper.GetCookieWhitelistFromFile()?.Any(a => a.String().StartsWith(response.Domain) || request.activeUrl.Contains(a)) == true;
+                        // Matches entries that begin with the domain, with no separator required; an
+                        // empty domain matches none by that rule.
+                        response.Whitelisted = PrivacyCore.PrivacyCore.Instance.WhitelistHelper.GetCookieWhitelistFromFile()?.Any(a => (response.Domain != "" && a.String().StartsWith(response.Domain)) || request.activeUrl?.Contains(a) == true) == true;
                     }
 
 
@@ -595,18 +596,8 @@ namespace PrivacyNativeHelper
                         break;
                     read += count;
                 }
-                string builder = "";
-
-                for (int i = 0; i < length; i++)
-                {
-                    try
-                    {
-                        // Each byte becomes one char, so ASCII JSON comes through unchanged. A
-                        // multi-byte UTF-8 sequence becomes several separate chars.
-                        builder += Convert.ToChar(buffer[i]).ToString();
-                    }
-                    catch { }
-                }
+                // The extension sends the JSON as UTF-8.
+                string builder = System.Text.Encoding.UTF8.GetString(buffer, 0, length);
                 commandInput = builder;
                 return builder;
             }
