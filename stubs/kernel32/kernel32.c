@@ -1,6 +1,6 @@
 /*
  * STAND-IN for Windows kernel32.dll: GetPrivateProfileString only, for the three
- * DllImport("kernel32") declarations in 003_PrivacySDK/src/Helper/FirefoxHelper.cs.
+ * DllImport("kernel32") declarations in PrivacySDK/Helper/FirefoxHelper.cs.
  * It is not Windows code. Mono loads it as libkernel32.so.
  *
  * The declarations set no CharSet, so Mono passes strings as UTF-8 char* and the
