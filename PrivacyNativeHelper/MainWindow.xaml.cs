@@ -77,10 +77,10 @@ namespace PrivacyNativeHelper
                 {
                     double epochAtinstall;
                     double.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKCUKeyValue("epochAtInstall")), out epochAtinstall);
-                    DateTime freeunlimiterInstalledDate = epochAtinstall.EpochToLocalNoNull();
+                    DateTime freeUnlimitedInstalledDate = epochAtinstall.EpochToLocalNoNull();
                     // A free-unlimited install older than 30 days is reported and gated as
                     // freelimited from here on.
-                    if ((DateTime.Now - freeunlimiterInstalledDate).TotalDays > 30)
+                    if ((DateTime.Now - freeUnlimitedInstalledDate).TotalDays > 30)
                     {
                         licensetype = "freelimited";
                     }
@@ -171,9 +171,9 @@ namespace PrivacyNativeHelper
                     {
                         if (App.Product == Products.Standard && AllowedLicense.Contains(licensetype))
                         {
-                            bool bl_ctvalue;
-                            bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(GetBrowserConfigKey(App.Browser.Value).String()), out bl_ctvalue);
-                            if (bl_ctvalue)
+                            bool isEnabled;
+                            bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(GetBrowserConfigKey(App.Browser.Value).String()), out isEnabled);
+                            if (isEnabled)
                             {
                                 response.UA = uaData.UserAgent;
                                 response.Plugins = plugins;
@@ -181,9 +181,9 @@ namespace PrivacyNativeHelper
                         }
                         else if (App.Product != Products.Standard)
                         {
-                            bool bl_value;
-                            bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(GetBrowserConfigKey(App.Browser.Value).String()), out bl_value);
-                            if (bl_value)
+                            bool isEnabled;
+                            bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(GetBrowserConfigKey(App.Browser.Value).String()), out isEnabled);
+                            if (isEnabled)
                             {
                                 response.UA = uaData.UserAgent;
                                 response.Plugins = plugins;
@@ -202,10 +202,10 @@ namespace PrivacyNativeHelper
                     else
                     {
                         // 30 × 24 × 60 = 43200 minutes.
-                        var monthDateTime = PrivacyCore.PrivacyCore.Instance.TrackingHelper.GetTrackersMinutesBefore(30 * 24 * 60); // last 30 days
-                        var tempTrackers = monthDateTime?.Where(t => (t.Source?.ToLower().Contains(response.Domain) == true) || (t.Source?.ToLower().Contains(response.Domain) == true))?.ToList() ?? null;
+                        var monthTrackers = PrivacyCore.PrivacyCore.Instance.TrackingHelper.GetTrackersMinutesBefore(30 * 24 * 60); // last 30 days
+                        var tempTrackers = monthTrackers?.Where(t => (t.Source?.ToLower().Contains(response.Domain) == true) || (t.Source?.ToLower().Contains(response.Domain) == true))?.ToList();
                         trackers = tempTrackers ?? trackers;
-                        var CurrentDomainTracker = tempTrackers?.OrderByDescending(o => o.DateTime)?.FirstOrDefault() ?? null;
+                        var CurrentDomainTracker = tempTrackers?.OrderByDescending(o => o.DateTime)?.FirstOrDefault();
                         if (CurrentDomainTracker != null)
                         {
                             response.Category = CurrentDomainTracker.Category;
@@ -246,8 +246,7 @@ namespace PrivacyNativeHelper
                     }
 
 
-                    string TrackingDetailsKey = string.Empty;
-                    TrackingDetailsKey = string.Format("TrackignDetails{0}", App.Browser.Value);
+                    string TrackingDetailsKey = string.Format("TrackignDetails{0}", App.Browser.Value);
                     var obfuscationAvatarDetails = JsonConvert.DeserializeObject<ObfuscationAvatarDetails>(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(TrackingDetailsKey).String());
 
                     if (obfuscationAvatarDetails != null)
@@ -477,13 +476,13 @@ namespace PrivacyNativeHelper
 
                 if (!string.IsNullOrWhiteSpace(commandToRun))
                 {
-                    var isApproid = PrivacyCore.PrivacyCore.Instance.CommonHelper.IsApplicationRunning("");
+                    var isAppRunning = PrivacyCore.PrivacyCore.Instance.CommonHelper.IsApplicationRunning("");
 
                     // When the app is already running, it receives the command through the config
                     // value and the event. When it is not running, Firefox gets a notification
                     // flag in the response instead of a launch. The other browsers start the app
                     // with the command as its arguments.
-                    if (isApproid)
+                    if (isAppRunning)
                     {
                         ExecuteRaiseEventListner(commandToRun);
                     }
@@ -597,9 +596,9 @@ namespace PrivacyNativeHelper
                     read += count;
                 }
                 // The extension sends the JSON as UTF-8.
-                string builder = System.Text.Encoding.UTF8.GetString(buffer, 0, length);
-                commandInput = builder;
-                return builder;
+                string input = System.Text.Encoding.UTF8.GetString(buffer, 0, length);
+                commandInput = input;
+                return input;
             }
             catch (Exception er)
             {
