@@ -37,7 +37,7 @@ namespace AppUninstaller
         string InstallDir = PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallLocation").ToString().Replace("\"", "");
         string LocalAppDir = PrivacyCore.PrivacyCore.Instance?.GetLocalAppProductFolderPath();
         string Removing = Convert.ToString(App.languageDictionary["Removing"]);
-        Key[] keyval = new Key[] { Key.Back, Key.Delete, Key.Tab, Key.Prior, Key.Next,
+        Key[] allowedKeys = new Key[] { Key.Back, Key.Delete, Key.Tab, Key.Prior, Key.Next,
                 Key.Left, Key.Right, Key.Up, Key.Down, Key.Insert, Key.Delete, Key.LeftShift,
                 Key.RightShift, Key.LeftCtrl, Key.RightCtrl, Key.LeftAlt, Key.RightAlt, Key.Home,
                 Key.End, Key.V,Key.C};
@@ -551,7 +551,7 @@ namespace AppUninstaller
                 CurrentProgressCount = getProgressPercentage(count);
                 App.message = App.message + Environment.NewLine + "SCORE CHECK - " + String.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
-                long Number = 0;
+                long countedFiles = 0;
                 if (Directory.Exists(InstallDir))
                 {
                     IEnumerable<string> allFiles = System.IO.Directory.EnumerateFiles(InstallDir, "*", System.IO.SearchOption.AllDirectories);
@@ -571,7 +571,7 @@ namespace AppUninstaller
                             {
                                 File.Delete(item);
                                 FileDeleting = Removing + " " + item;
-                                Number++;
+                                countedFiles++;
                                 count = count + 1;
                                 CurrentProgressCount = getProgressPercentage(count);
                             }
@@ -585,22 +585,22 @@ namespace AppUninstaller
                     // With no install folder, its whole expected share is counted at once so the
                     // total can still reach 100.
                     count = count + InstallFolderSize;
-                    Number = Number + InstallFolderSize;
+                    countedFiles = countedFiles + InstallFolderSize;
                     CurrentProgressCount = getProgressPercentage(count);
                 }
                 // This brings count up to the expected share when fewer files were deleted than
                 // counted, for example because files were kept, locked or missing. With
                 // InstallFolderSize 20 and 17 deletions, 3 steps are added here. Extra deletions
                 // are not taken back, so progress can pass 100.
-                if (InstallFolderSize > Number)
+                if (InstallFolderSize > countedFiles)
                 {
-                    count = count + (InstallFolderSize - (int)Number);
+                    count = count + (InstallFolderSize - (int)countedFiles);
                     CurrentProgressCount = getProgressPercentage(count);
                 }
 
                 App.message = App.message + Environment.NewLine + "SCORE CHECK - " + String.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
-                Number = 0;
+                countedFiles = 0;
                 if (Directory.Exists(LocalAppDir))
                 {
                     IEnumerable<string> allLocalFiles = System.IO.Directory.EnumerateFiles(LocalAppDir, "*", System.IO.SearchOption.AllDirectories);
@@ -618,7 +618,7 @@ namespace AppUninstaller
                         catch(Exception ex)
                         { App.UpdateMessageFromException(ex,"RemoveFiles"); }
 
-                        Number++;
+                        countedFiles++;
                         count = count + 1;
                         CurrentProgressCount = getProgressPercentage(count);
 
@@ -635,12 +635,12 @@ namespace AppUninstaller
                 else
                 {
                     count = count + TempFolderSize;
-                    Number = Number + TempFolderSize;
+                    countedFiles = countedFiles + TempFolderSize;
                     CurrentProgressCount = getProgressPercentage(count);
                 }
-                if (TempFolderSize > Number)
+                if (TempFolderSize > countedFiles)
                 {
-                    count = count + (TempFolderSize - (int)Number);
+                    count = count + (TempFolderSize - (int)countedFiles);
                     CurrentProgressCount = getProgressPercentage(count);
                 }
 
@@ -902,12 +902,12 @@ namespace AppUninstaller
                 string str = new TextRange(RichTextBox.Document.ContentStart, RichTextBox.Document.ContentEnd).Text.Trim();
                 if (!string.IsNullOrWhiteSpace(str))
                 {
-                    // Once the trimmed text holds 2000 or more characters, keys outside keyval are
+                    // Once the trimmed text holds 2000 or more characters, keys outside allowedKeys are
                     // swallowed. With exactly Ctrl or Shift held, only V and Insert get through.
                     // Text that still lands past the limit is cut back in RichTextBox_KeyUp.
                     if (str?.Length >= 2000)
                     {
-                        if (!keyval.Contains(e.Key))
+                        if (!allowedKeys.Contains(e.Key))
                         {
                             e.Handled = true;
                         }

@@ -14,7 +14,7 @@ namespace AppUninstaller.Helper
         /// Registry value holding queued events as "eventType-licenseState-epoch~" entries,
         /// appended one after another.
         /// </summary>
-        public static readonly string Pending = $"V2APIPending";
+        public static readonly string Pending = "V2APIPending";
 
         public const string Install = "install";
         public const string UnInstall = "uninstall";
@@ -35,11 +35,11 @@ namespace AppUninstaller.Helper
                 string queuedLicenseState = string.Empty;
                 string pending = string.Empty;
 
-                void senEllalioAPIRequest()
+                void sendEllaLioAPIRequest()
                 {
                     try
                     {
-                        string _Activation_Key;
+                        string activationKey;
 
                         // A non-blank licence state passed in wins over the stored LicenseType.
                         // Null, empty or whitespace falls back to the registry.
@@ -111,9 +111,9 @@ namespace AppUninstaller.Helper
                             string isElite = isEliteAvailable ? "1" : "0";
 
 
-                            _Activation_Key = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("ActivationKey"));
-                            _Activation_Key = PrivacyCore.Helper.Extensions.ToEscapeDataString(_Activation_Key);
-                            _Activation_Key = string.IsNullOrWhiteSpace(_Activation_Key) ? string.Empty : _Activation_Key;
+                            activationKey = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("ActivationKey"));
+                            activationKey = PrivacyCore.Helper.Extensions.ToEscapeDataString(activationKey);
+                            activationKey = string.IsNullOrWhiteSpace(activationKey) ? string.Empty : activationKey;
 
                             string build_version = PrivacyCore.Helper.Extensions.ToEscapeDataString(Convert.ToString(
                                 PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("DisplayVersion")));
@@ -131,7 +131,7 @@ namespace AppUninstaller.Helper
 
                             // ActivationKey is added only when the stored key is non-blank and is
                             // not the literal text "null".
-                            if (string.IsNullOrWhiteSpace(_Activation_Key) || string.IsNullOrEmpty(_Activation_Key) || _Activation_Key == "null")
+                            if (string.IsNullOrWhiteSpace(activationKey) || activationKey == "null")
                             {
                                 postData = $"GUID={guid}&LicenseState={licenseState}&app_version={app_version}&email={email}&toast=-1" +
                                            $"&privacyScore={privacyScore}&fpChangesLeft={fpChangesLeft}&cookiesLeftToClear={cookiesLeftToClear}" +
@@ -145,7 +145,7 @@ namespace AppUninstaller.Helper
                                            $"&privacyScore={privacyScore}&fpChangesLeft={fpChangesLeft}&cookiesLeftToClear={cookiesLeftToClear}" +
                                            $"&trackingAttemptsBlocked={trackingAttemptsBlocked}&totalCookies={totalCookies}&build_version={build_version}" +
                                            $"&is_freemium={isFreemium}&is_elite={isElite}&installed_language={installed_language}&operating_system={operating_system}" +
-                                           $"&EventType={eventType}&ActivationKey={_Activation_Key}";
+                                           $"&EventType={eventType}&ActivationKey={activationKey}";
                             }
                             // datetime is present only when the caller supplies epochTime.
                             if (epochTime.HasValue)
@@ -197,7 +197,7 @@ namespace AppUninstaller.Helper
                 }
                 // The task is not awaited. Exceptions inside it are caught there, and this catch
                 // only sees failures in starting the task.
-                Task.Factory.StartNew(senEllalioAPIRequest);
+                Task.Factory.StartNew(sendEllaLioAPIRequest);
             }
             catch (Exception ex)
             {
@@ -226,9 +226,9 @@ namespace AppUninstaller.Helper
             try
             {
                 // Reads app_version from HKCU. The build check below tests this value.
-                string osName = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("app_version"))?.ToString();
+                string appVersion = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("app_version"));
 
-                if (!string.IsNullOrWhiteSpace(osName) && osName.Contains("landeLin"))
+                if (!string.IsNullOrWhiteSpace(appVersion) && appVersion.Contains("landeLin"))
                 {
                     void Execute()
                     {
@@ -319,14 +319,14 @@ namespace AppUninstaller.Helper
                             String app_version = PrivacyCore.Helper.Extensions.ToEscapeDataString(Convert.ToString(
                                 PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("app_version")));
 
-                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("TotalCookies")), out int totalCook);
-                            string totalCookies = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{totalCook}");
+                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("TotalCookies")), out int totalCookiesValue);
+                            string totalCookies = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{totalCookiesValue}");
 
-                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("PrivacyScore")), out int privacyScor);
-                            string privacyScore = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{privacyScor}");
+                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("PrivacyScore")), out int privacyScoreValue);
+                            string privacyScore = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{privacyScoreValue}");
 
-                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("TrackingAttemptsBlocked")), out int trackAbloc);
-                            string trackingAttemptsBlocked = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{trackAbloc}");
+                            int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("TrackingAttemptsBlocked")), out int trackingAttemptsBlockedValue);
+                            string trackingAttemptsBlocked = PrivacyCore.Helper.Extensions.ToEscapeDataString($"{trackingAttemptsBlockedValue}");
 
                             string build_version = PrivacyCore.Helper.Extensions.ToEscapeDataString(Convert.ToString(
                                 PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("DisplayVersion")));
@@ -336,11 +336,9 @@ namespace AppUninstaller.Helper
                             string datetime = PrivacyCore.Helper.Extensions.ToEscapeDataString(Convert.ToString(
                                 PrivacyCore.Helper.Extensions.LocalToEpochNoNull(DateTime.Now)));
 
-                            String postData = string.Empty;
-
                             // source is always Uninstall. Each counter falls back to 0 when it is
                             // missing or not numeric.
-                            postData = $"guid={guid}&app_version={app_version}&source=Uninstall&data={feedback}&LicenseType={licenseType}&build_version={build_version}&TotalCookies={totalCookies}&PrivacyScore={privacyScore}&TrackingAttemptsBlocked={trackingAttemptsBlocked}&datetime={datetime}";
+                            String postData = $"guid={guid}&app_version={app_version}&source=Uninstall&data={feedback}&LicenseType={licenseType}&build_version={build_version}&TotalCookies={totalCookies}&PrivacyScore={privacyScore}&TrackingAttemptsBlocked={trackingAttemptsBlocked}&datetime={datetime}";
 
                             String postResult = string.Empty;
 
