@@ -66,7 +66,7 @@ namespace AppInstaller
         /// These keys are the ones still accepted once the feedback box is full. They let the user
         /// move, select and delete without adding text.
         /// </summary>
-        private Key[] keyval= new Key[]
+        private Key[] allowedKeys= new Key[]
                              {
                                 Key.Back, Key.Delete, Key.Tab, Key.Prior, Key.Next,
                                 Key.Left, Key.Right, Key.Up, Key.Down,
@@ -719,11 +719,11 @@ namespace AppInstaller
                 {
                     if (strData?.Length >= 2000)
                     {
-                        // At or above 2000 characters, only keys in keyval pass. While only Ctrl
+                        // At or above 2000 characters, only keys in allowedKeys pass. While only Ctrl
                         // or only Shift is held, just V and Insert pass. That lets a paste
                         // through, and KeyUp then trims anything over the limit. Mixed modifiers
                         // such as Ctrl+Shift do not reach the inner branch.
-                        if (!keyval.Contains(e.Key))
+                        if (!allowedKeys.Contains(e.Key))
                         {
                             e.Handled = true;
                         }
@@ -810,9 +810,9 @@ namespace AppInstaller
                 // signalled, and the thread pool thread stays blocked until then.
                 EventWaitHandle wait = new EventWaitHandle(false, EventResetMode.AutoReset, "TO-GLOBAL_SetForegroundInstaller");
                 WaitHandle[] waitHandles = new WaitHandle[] { wait };
-                var naiting = WaitHandle.WaitAny(waitHandles);
+                var signaledIndex = WaitHandle.WaitAny(waitHandles);
 
-                if (naiting == 0)
+                if (signaledIndex == 0)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -925,16 +925,16 @@ namespace AppInstaller
 
                         for (int i = 0; i < dirs.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(dirs[i].ToString()))
+                            if (!string.IsNullOrEmpty(dirs[i]))
                             {
                                 // Empty segments and any segment equal to the product name
                                 // (ignoring case) are left out before the existence check. For
                                 // product Foo, "C:\Program Files\Foo" checks that "C:\Program
                                 // Files" exists.
-                                if (dirs[i].ToString().ToLower().Trim() != App.ProductName.ToLower())
+                                if (dirs[i].ToLower().Trim() != App.ProductName.ToLower())
                                 {
                                     //Create string of path to validate
-                                    directoryString = directoryString == string.Empty ? dirs[i].ToString() : directoryString + @"\" + dirs[i].ToString();
+                                    directoryString = directoryString == string.Empty ? dirs[i] : directoryString + @"\" + dirs[i];
                                 }
                             }
                         }
@@ -1033,10 +1033,10 @@ namespace AppInstaller
                         // thread so the progress bar and status text can keep redrawing.
                         // Everything InstallationProcess touches must therefore be safe to set
                         // from that thread.
-                        BackgroundWorker _bg = new BackgroundWorker();
-                        _bg.WorkerReportsProgress = true;
-                        _bg.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
-                        _bg.RunWorkerAsync();
+                        BackgroundWorker worker = new BackgroundWorker();
+                        worker.WorkerReportsProgress = true;
+                        worker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+                        worker.RunWorkerAsync();
                     }
                 }
             }
@@ -1052,9 +1052,7 @@ namespace AppInstaller
         {
             try
             {
-                string eula = string.Empty;
-
-                eula = this.tempDirAppPath + @"\EULA\eula." + Convert.ToString(Helper.Dictionary.LanguageDictionary["LanguageCode"]) + ".txt";
+                string eula = this.tempDirAppPath + @"\EULA\eula." + Convert.ToString(Helper.Dictionary.LanguageDictionary["LanguageCode"]) + ".txt";
 
                 // This falls back to the English EULA when no file exists for the current
                 // language. If neither exists, the box keeps whatever it showed before.
@@ -1063,18 +1061,15 @@ namespace AppInstaller
 
                 if (!string.IsNullOrEmpty(eula) && File.Exists(eula))
                 {
-                    if (!string.IsNullOrEmpty(eula) && File.Exists(eula))
+                    TextRange richTextBox = new TextRange(this.RichTextBox.Document.ContentStart, this.RichTextBox.Document.ContentEnd);
+
+                    // The box is cleared before appending, because entering the EULA tab
+                    // again, for example after a language change, reloads it.
+                    richTextBox.Text = string.Empty;
+
+                    using (StreamReader reader = new StreamReader(eula, System.Text.Encoding.UTF8))
                     {
-                        TextRange richTextBox = new TextRange(this.RichTextBox.Document.ContentStart, this.RichTextBox.Document.ContentEnd);
-
-                        // The box is cleared before appending, because entering the EULA tab
-                        // again, for example after a language change, reloads it.
-                        richTextBox.Text = string.Empty;
-
-                        using (StreamReader reader = new StreamReader(eula, System.Text.Encoding.UTF8))
-                        {
-                            this.RichTextBox.AppendText(reader.ReadToEnd());
-                        }
+                        this.RichTextBox.AppendText(reader.ReadToEnd());
                     }
                     message = message + Environment.NewLine + "Loaded Eula file";
                 }
@@ -1100,7 +1095,7 @@ namespace AppInstaller
                 // bar.
                 this.CurrentProgressCount = 0;
 
-                string dateTimeConverterExe = this.tempDirAppPath + @"\INSTDIR\PrivacyAppHelper.exe";
+                string appHelperExe = this.tempDirAppPath + @"\INSTDIR\PrivacyAppHelper.exe";
                 // On an upgrade, the helper is asked to check for a running instance of the app.
                 // The 2-second pause gives it time to act before any files are replaced.
                 if (isAppExists)
@@ -1112,8 +1107,8 @@ namespace AppInstaller
                         // If the helper executable is missing from INSTDIR, this check, the
                         // date-time and database steps, and the driver step are skipped without
                         // error.
-                        if (File.Exists(dateTimeConverterExe))
-                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(dateTimeConverterExe, string.Empty, string.Empty, "--op=checkappinstance --an=" + App._product);
+                        if (File.Exists(appHelperExe))
+                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(appHelperExe, string.Empty, string.Empty, "--op=checkappinstance --an=" + App._product);
                     }
                     catch (Exception ex)
                     {
@@ -1292,8 +1287,8 @@ namespace AppInstaller
                 {
                     //For avoid core getting stuck
                     System.Threading.Thread.Sleep(500);
-                    if (File.Exists(dateTimeConverterExe))
-                        PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(dateTimeConverterExe, string.Empty, string.Empty, "--op=datetimeconverter --an=" + App._product);
+                    if (File.Exists(appHelperExe))
+                        PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(appHelperExe, string.Empty, string.Empty, "--op=datetimeconverter --an=" + App._product);
                 }
                 catch (Exception ex)
                 {
@@ -1310,8 +1305,8 @@ namespace AppInstaller
                 {
                     //For avoid core getting stuck
                     System.Threading.Thread.Sleep(500);
-                    if (File.Exists(dateTimeConverterExe))
-                        PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(dateTimeConverterExe, string.Empty, string.Empty, "--op=ensuredbentries --an=" + App._product);
+                    if (File.Exists(appHelperExe))
+                        PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(appHelperExe, string.Empty, string.Empty, "--op=ensuredbentries --an=" + App._product);
                 }
                 catch (Exception ex)
                 {
@@ -1371,7 +1366,7 @@ namespace AppInstaller
                     message = message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
                 }
 
-                string driverList1or2 = GetDriverList();
+                string driverList = GetDriverList();
 
                 //Process containing executation of batch file which is handling installation of drivers
                 try
@@ -1379,14 +1374,14 @@ namespace AppInstaller
                     //To avoid core getting stuck
                     System.Threading.Thread.Sleep(800);
                     FileInstalling = Convert.ToString(Helper.Dictionary.LanguageDictionary["ExecutingDriverBatchFile"]);
-                    if (File.Exists(dateTimeConverterExe))
+                    if (File.Exists(appHelperExe))
                     {
                         // An empty list means no trailing space or extra parameters are appended
                         // to the command line.
-                        if (driverList1or2.Equals(string.Empty))
-                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(dateTimeConverterExe, string.Empty, string.Empty, "--op=installdriver --an=" + App._product);
+                        if (driverList.Equals(string.Empty))
+                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(appHelperExe, string.Empty, string.Empty, "--op=installdriver --an=" + App._product);
                         else
-                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(dateTimeConverterExe, string.Empty, string.Empty, "--op=installdriver --an=" + App._product + " " + driverList1or2);
+                            PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(appHelperExe, string.Empty, string.Empty, "--op=installdriver --an=" + App._product + " " + driverList);
                     }
                 }
                 catch (Exception ex)
@@ -1513,8 +1508,7 @@ namespace AppInstaller
                         // For the default case and the "ellalio" case, the two driver parameters
                         // are passed only when isVPN is exactly the lowercase string "false". Any
                         // other value installs no optional drivers.
-                        var driverList1or2 = (App.isVPN == "false") ? "--param1=netfilter --param2=extensionnativebat" : string.Empty;
-                        return driverList1or2;
+                        return (App.isVPN == "false") ? "--param1=netfilter --param2=extensionnativebat" : string.Empty;
                 }
             }
             catch (Exception ex)
@@ -1685,8 +1679,8 @@ namespace AppInstaller
                     // FooStart.xml. /f replaces a task of that name left by an earlier install.
                     String scheduleTaskCommand = "/create /xml \"" + taskXmlPath + "\" /TN \"" + taskName + "\" /f";
 
-                    Process schduler = new Process();
-                    schduler.StartInfo = new ProcessStartInfo
+                    Process scheduler = new Process();
+                    scheduler.StartInfo = new ProcessStartInfo
                     {
                         WindowStyle = ProcessWindowStyle.Hidden,
                         FileName = "schtasks.exe",
@@ -1696,7 +1690,7 @@ namespace AppInstaller
                     // The verb "runas" requests elevation through the shell. The process is not
                     // awaited: the installer only pauses for half a second and moves on, so a
                     // failure inside schtasks is not seen here.
-                    schduler.Start();
+                    scheduler.Start();
                     System.Threading.Thread.Sleep(500);
                 }
             }
@@ -1750,7 +1744,7 @@ namespace AppInstaller
 
                 // The top-level temp size is counted twice, to cover the cleanup loop at the end
                 // of InstallationProcess, which adds 2 for every top-level directory it deletes.
-                DeleteFileSize = PrivacyCore.PrivacyCore.Instance.GetFolderTotalSize(tempDirAppPath, false) * 2;//Multiply by 2 to a bit strong the code.
+                DeleteFileSize = PrivacyCore.PrivacyCore.Instance.GetFolderTotalSize(tempDirAppPath, false) * 2;
 
                 // This is the denominator for every progress percentage. Each copied file adds 1
                 // to count, and each fixed step adds its own weight through ProgressBarProcessing.
@@ -1947,8 +1941,8 @@ namespace AppInstaller
                 var result = folderBrowser.ShowDialog();
                 if (result == System.Windows.Forms.DialogResult.OK)
                 {
-                    txtFilePath.Text = folderBrowser.SelectedPath.ToString();
-                    selectedPathToInstallApp = txtFilePath.Text.ToString();
+                    txtFilePath.Text = folderBrowser.SelectedPath;
+                    selectedPathToInstallApp = txtFilePath.Text;
                     ErrorText = string.Empty;
                     message = message + Environment.NewLine + "Install location path selected";
                 }

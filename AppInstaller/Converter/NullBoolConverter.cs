@@ -14,7 +14,7 @@ namespace AppInstaller.Converter
         {
             try
             {
-                return string.IsNullOrWhiteSpace(System.Convert.ToString(value)) ? false : true;
+                return !string.IsNullOrWhiteSpace(System.Convert.ToString(value));
             }
             catch (Exception ex)
             {

@@ -48,7 +48,7 @@ namespace AppInstaller.Helper
             try
             {
                 using (var machineRoot = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.MachineName))
-                using (var installPath = (softwareName == "SqlCE") ? (machineRoot).OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server Compact Edition\v4.0\ENU") : (machineRoot).OpenSubKey(@"SOFTWARE\Classes\Installer\Dependencies\{e2803110-78b3-4664-a479-3611a381656a}"))
+                using (var installPath = (softwareName == "SqlCE") ? machineRoot.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server Compact Edition\v4.0\ENU") : machineRoot.OpenSubKey(@"SOFTWARE\Classes\Installer\Dependencies\{e2803110-78b3-4664-a479-3611a381656a}"))
                     return installPath != null;
             }
             catch (Exception ex)
@@ -258,27 +258,26 @@ namespace AppInstaller.Helper
                     {
                         // A passed licenseState takes precedence over the stored LicenseType; if
                         // both are blank the value is "Unlicensed".
-                        string _licenseType = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("LicenseType")) : _licenseState.Trim();
-                        _licenseType = string.IsNullOrEmpty(_licenseType) ? "Unlicensed" : _licenseType;
+                        string licenseType = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("LicenseType")) : _licenseState.Trim();
+                        licenseType = string.IsNullOrEmpty(licenseType) ? "Unlicensed" : licenseType;
                         // Queue entries keep the type as it came in, so a retry passes it back and
                         // its entry is found again.
-                        string queuedLicenseType = _licenseType;
+                        string queuedLicenseType = licenseType;
                         // The queue is read before any branch, so each append below extends the
                         // existing list instead of replacing it.
-                        string _PendingV2API = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue(Helper.Pending));
+                        string pending = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue(Helper.Pending));
                         if (!PrivacyCore.PrivacyCore.Instance.CommonHelper.CheckForInternetConnection())
                         {
                             // With isPending true a failure leaves the queue as it was, so a
                             // stored entry that is being retried cannot be added a second time.
                             if (!isPending)
                             {
-                                _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, _licenseType, App.currentDatetime.LocalToEpochNoNull());
-                                PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
+                                pending += string.Format("{0}-{1}-{2}~", eventType, licenseType, App.currentDatetime.LocalToEpochNoNull());
+                                PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                             }
                             return;
                         }
 
-                        string xmlString = "";
                         try
                         {
                             // With no HKCU key, or one without values, nothing is sent and nothing
@@ -290,10 +289,9 @@ namespace AppInstaller.Helper
                                 string guid = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("GUID"));
                                 // "disabled" in any letter case is reported as FreeLimited in the
                                 // request.
-                                if (!string.IsNullOrWhiteSpace(_licenseType) && _licenseType.ToLower() == "disabled")
-                                    _licenseType = "FreeLimited";
-                                _licenseType = _licenseType.ToEscapeDataString();
-                                xmlString = _licenseType;
+                                if (!string.IsNullOrWhiteSpace(licenseType) && licenseType.ToLower() == "disabled")
+                                    licenseType = "FreeLimited";
+                                licenseType = licenseType.ToEscapeDataString();
                                 string appVersionTemp = Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("app_version"));
                                 appVersionTemp = string.IsNullOrWhiteSpace(appVersionTemp) ? App.appVersion : appVersionTemp;
                                 int.TryParse(Convert.ToString(PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("PrivacyScore")), out int privacyScore);
@@ -317,16 +315,16 @@ namespace AppInstaller.Helper
                                 var urlData = string.Empty;
                                 // The literal text "null" counts as no key, and then the
                                 // ActivationKey parameter is left out.
-                                if (!string.IsNullOrWhiteSpace(activationKey) && !string.IsNullOrEmpty(activationKey) && activationKey != "null")
+                                if (!string.IsNullOrWhiteSpace(activationKey) && activationKey != "null")
                                 {
-                                    urlData = $"GUID={guid}&LicenseState={_licenseType}&app_version={appVersionTemp}&email={userEmail}&toast=-1&privacyScore={privacyScoreString}&fpChangesLeft={fpChangesCount}" +
+                                    urlData = $"GUID={guid}&LicenseState={licenseType}&app_version={appVersionTemp}&email={userEmail}&toast=-1&privacyScore={privacyScoreString}&fpChangesLeft={fpChangesCount}" +
                                                         $"&cookiesLeftToClear={cookieRemovedCount}" +
                                                         $"&trackingAttemptsBlocked={trackingAttemptsString}&totalCookies={totalCookiesString}" +
                                                         $"&build_version={BuildVersionValue}&is_freemium={isFreemiumString}&is_elite={isEliteString}&installed_language={InstalledLanguageValue}&operating_system={OperatingSystemValue}&EventType={eventType}&ActivationKey={activationKey}";
                                 }
                                 else // when no activation key available do not send activationKey parameter
                                 {
-                                    urlData = $"GUID={guid}&LicenseState={_licenseType}&app_version={appVersionTemp}&email={userEmail}&toast=-1&privacyScore={privacyScoreString}&fpChangesLeft={fpChangesCount}" +
+                                    urlData = $"GUID={guid}&LicenseState={licenseType}&app_version={appVersionTemp}&email={userEmail}&toast=-1&privacyScore={privacyScoreString}&fpChangesLeft={fpChangesCount}" +
                                                       $"&cookiesLeftToClear={cookieRemovedCount}" +
                                                       $"&trackingAttemptsBlocked={trackingAttemptsString}&totalCookies={totalCookiesString}" +
                                                       $"&build_version={BuildVersionValue}&is_freemium={isFreemiumString}&is_elite={isEliteString}&installed_language={InstalledLanguageValue}&operating_system={OperatingSystemValue}&EventType={eventType}";
@@ -350,19 +348,19 @@ namespace AppInstaller.Helper
                                             // Only entries whose text matches exactly are removed,
                                             // and Replace drops every copy of that text.
                                             string removedValues = $"{eventType}-{queuedLicenseType}-{epochTime}~";
-                                            _PendingV2API = _PendingV2API.Replace(removedValues, "");
+                                            pending = pending.Replace(removedValues, "");
                                             // An emptied queue is stored as an empty string, not
                                             // deleted.
-                                            _PendingV2API = string.IsNullOrWhiteSpace(_PendingV2API) ? string.Empty : _PendingV2API.Trim();
-                                            PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
+                                            pending = string.IsNullOrWhiteSpace(pending) ? string.Empty : pending.Trim();
+                                            PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                                         }
                                     }
                                     else
                                     {
                                         if (!isPending)
                                         {
-                                            _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
-                                            PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
+                                            pending += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
+                                            PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                                         }
                                     }
                                 } //End of using WB
@@ -375,8 +373,8 @@ namespace AppInstaller.Helper
                             //OfflineLicense
                             if (!isPending)
                             {
-                                _PendingV2API += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
-                                PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, _PendingV2API);
+                                pending += string.Format("{0}-{1}-{2}~", eventType, queuedLicenseType, App.currentDatetime.LocalToEpochNoNull());
+                                PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.SaveHKCUKeyValue(Helper.Pending, pending);
                             }
 
                         }
