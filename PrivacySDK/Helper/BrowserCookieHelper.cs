@@ -121,7 +121,7 @@ namespace PrivacySDK.Helper
                 string Appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string filepath = string.Format(@"{0}\Mozilla\firefox\profiles.ini", Appdata);
                 firefoxHelper.ffProfile = filepath;
-                string len = "";
+                string profilePath = "";
                 string[] sectionNames = firefoxHelper.GetSectionNames();
                 if (sectionNames != null)
                 {
@@ -143,7 +143,7 @@ namespace PrivacySDK.Helper
                                         foreach (var item in EntryNames)
                                         {
                                             if (item == "Default")
-                                                len = Convert.ToString(firefoxHelper.GetEntryValue(sectionName, item));
+                                                profilePath = Convert.ToString(firefoxHelper.GetEntryValue(sectionName, item));
                                         }
                                     }
                                 }
@@ -164,7 +164,7 @@ namespace PrivacySDK.Helper
                                         foreach (var item in EntryNames)
                                         {
                                             if (item == "Path")
-                                                len = Convert.ToString(firefoxHelper.GetEntryValue(sectionName, item));
+                                                profilePath = Convert.ToString(firefoxHelper.GetEntryValue(sectionName, item));
                                         }
                                     }
                                 }
@@ -174,7 +174,7 @@ namespace PrivacySDK.Helper
                 }
                 // An empty string is returned when nothing matched or profiles.ini could not be
                 // read. Callers then build a path without a profile folder.
-                return len;
+                return profilePath;
             }
             catch (Exception ex)
             {
@@ -328,7 +328,7 @@ namespace PrivacySDK.Helper
                 // The Edge total includes the full IE count, because both browsers share the
                 // Windows cookie folders. Adding the IE and Edge figures from GetCookieCount
                 // counts those files twice.
-                int iepcount = GetIECookieCount();
+                int ieCookieCount = GetIECookieCount();
                 // The Edge base path is joined by plain concatenation, so the constants have to
                 // supply their own separators.
                 string edgepath = PrivacyCore.PrivacyCore.Instance?.CommonHelper?.GetLocalAppDataPath() + Constants.CookieLocations.EdgeCookiePath;
@@ -340,7 +340,7 @@ namespace PrivacySDK.Helper
                   string.Format("{0}{1}",edgepath, Constants.CookieLocations.EdgeTwoUserStore)
                 };
 
-                return (iepcount + SearchCookieDirectories(edgepathlist));
+                return (ieCookieCount + SearchCookieDirectories(edgepathlist));
             }
             catch (Exception ex)
             {
@@ -416,7 +416,7 @@ namespace PrivacySDK.Helper
                 string type = string.Empty;
 
                 string whereClause;
-                int ccount = 0, isTable = 1;
+                int cookieCount = 0, isTable = 1;
 
                 #region Copy db file to temp location
                 try
@@ -493,7 +493,7 @@ namespace PrivacySDK.Helper
                         using (SQLiteCommand dbCommand = new SQLiteCommand($"SELECT COUNT(*) FROM {tableName} {whereClause} ", dbConnection))
                         {
                             dbConnection.Open();
-                            ccount = Convert.ToInt32(dbCommand.ExecuteScalar());
+                            cookieCount = Convert.ToInt32(dbCommand.ExecuteScalar());
                             dbConnection.Close();
                         }
 
@@ -517,7 +517,7 @@ namespace PrivacySDK.Helper
 
                 #endregion
 
-                return ccount;
+                return cookieCount;
             }
             catch (Exception ex)
             {
@@ -897,7 +897,7 @@ namespace PrivacySDK.Helper
         /// <summary>
         /// Google chrome clear cookies
         /// </summary>
-        private void ChomeHTTPCookieClear()
+        private void ChromeHTTPCookieClear()
         {
             try
             {
@@ -1146,7 +1146,7 @@ namespace PrivacySDK.Helper
                                 // Cookies are removed with a whitelist-filtered DELETE on the
                                 // database, not by deleting the file, so whitelisted sites keep
                                 // their cookies.
-                                ChomeHTTPCookieClear();
+                                ChromeHTTPCookieClear();
 
                                 DirectoryPath = FilePath + @"\Google\Chrome\User Data\" + GoogleLastUsedProfileName + @"\Cookies-journal";
                                 // The time of the last clearing is stored as epoch seconds under a
@@ -1267,11 +1267,11 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                String len = ReadFirefoxProfile();
+                String firefoxProfile = ReadFirefoxProfile();
                 string Appdata = PrivacyCore.PrivacyCore.Instance?.CommonHelper?.GetLocalAppDataPath();
                 // The profile value from profiles.ini has the form "Profiles/xxxx.default", and
                 // the part after the slash names the folder. An empty value leaves only one part.
-                string[] ProfilePath = len.Split('/');
+                string[] ProfilePath = firefoxProfile.Split('/');
 
                 // Cache folders are taken from the local profile copy, while places, form history,
                 // cookies and sessions come from the roaming copy.
@@ -2087,7 +2087,7 @@ namespace PrivacySDK.Helper
                 // The selection is saved before any clearing starts, so it is kept even when the
                 // browser turns out to be running and nothing is cleared.
                 SaveSettingsStatusToDB(settingsstatusentity, issavemysetting, browser);
-                int val = 0, corval = 0;
+                int countBefore = 0, countAfter = 0;
 
                 switch (browser)
                 {
@@ -2095,40 +2095,40 @@ namespace PrivacySDK.Helper
                         // The count is taken before and after clearing, and the difference is the
                         // number reported as cleared. A count call that fails returns 0, which can
                         // make that difference misleading.
-                        val = GetGoogleChromeCookieCount();
+                        countBefore = GetGoogleChromeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "chrome.exe");
-                        corval = GetGoogleChromeCookieCount();
+                        countAfter = GetGoogleChromeCookieCount();
                         break;
 
                     case Browsers.MozillaFirefox:
-                        val = GetMozillaFirefoxCookieCount();
+                        countBefore = GetMozillaFirefoxCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "firefox.exe");
-                        corval = GetMozillaFirefoxCookieCount();
+                        countAfter = GetMozillaFirefoxCookieCount();
                         break;
 
                     case Browsers.Opera:
-                        val = GetOperaCookieCount();
+                        countBefore = GetOperaCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "opera.exe");
-                        corval = GetOperaCookieCount();
+                        countAfter = GetOperaCookieCount();
                         break;
 
                     case Browsers.InternetExplorer:
-                        val = GetIECookieCount();
+                        countBefore = GetIECookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "iexplore.exe");
-                        corval = GetIECookieCount();
+                        countAfter = GetIECookieCount();
                         break;
 
                     case Browsers.MicrosoftEdge:
-                        val = GetEdgeCookieCount();
+                        countBefore = GetEdgeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "microsoftedge.exe");
-                        corval = GetEdgeCookieCount();
+                        countAfter = GetEdgeCookieCount();
                         break;
                 }
 
                 // The result is never negative. For example, 120 cookies before and 80 after gives
                 // 40. If the count after clearing is equal or higher (say 120 before, 125 after),
                 // nothing was cleared and 0 is returned.
-                return val - corval <= 0 ? 0 : val - corval;
+                return countBefore - countAfter <= 0 ? 0 : countBefore - countAfter;
             }
             catch (Exception ex)
             {
@@ -2148,50 +2148,46 @@ namespace PrivacySDK.Helper
             {
                 int clearedCookies = 0;
                 int cookieCount = 0;
-                int val = GetGoogleChromeCookieCount();
+                int chromeCookieCount = GetGoogleChromeCookieCount();
                 // A browser is cleared only when its cookie count is above 0. A browser that holds
                 // other data (cache, history) but no counted cookies is skipped entirely.
-                if (val > 0)
+                if (chromeCookieCount > 0)
                 {
                     ClearBrowserHistoryAndStoredData(attributes, "chrome.exe");
                     cookieCount = GetGoogleChromeCookieCount();
-                    clearedCookies += (val - cookieCount);
+                    clearedCookies += (chromeCookieCount - cookieCount);
                 }
 
-                int getMozillaFirefoxCookieCountValue = GetMozillaFirefoxCookieCount();
-                if (getMozillaFirefoxCookieCountValue > 0)
+                int firefoxCookieCount = GetMozillaFirefoxCookieCount();
+                if (firefoxCookieCount > 0)
                 {
-                    cookieCount = 0;
                     ClearBrowserHistoryAndStoredData(attributes, "firefox.exe");
                     cookieCount = GetMozillaFirefoxCookieCount();
-                    clearedCookies += (getMozillaFirefoxCookieCountValue - cookieCount);
+                    clearedCookies += (firefoxCookieCount - cookieCount);
                 }
 
-                int getOperaCookieCountValue = GetOperaCookieCount();
-                if (getOperaCookieCountValue > 0)
+                int operaCookieCount = GetOperaCookieCount();
+                if (operaCookieCount > 0)
                 {
-                    cookieCount = 0;
                     ClearBrowserHistoryAndStoredData(attributes, "opera.exe");
                     cookieCount = GetOperaCookieCount();
-                    clearedCookies += (getOperaCookieCountValue - cookieCount);
+                    clearedCookies += (operaCookieCount - cookieCount);
                 }
 
-                int getIECookieCountValue = GetIECookieCount();
-                if (getIECookieCountValue > 0)
+                int ieCookieCount = GetIECookieCount();
+                if (ieCookieCount > 0)
                 {
-                    cookieCount = 0;
                     ClearBrowserHistoryAndStoredData(attributes, "iexplore.exe");
                     cookieCount = GetIECookieCount();
-                    clearedCookies += (getIECookieCountValue - cookieCount);
+                    clearedCookies += (ieCookieCount - cookieCount);
                 }
 
-                int getEdgeCookieCountValue = GetEdgeCookieCount();
-                if (getEdgeCookieCountValue > 0)
+                int edgeCookieCount = GetEdgeCookieCount();
+                if (edgeCookieCount > 0)
                 {
-                    cookieCount = 0;
                     ClearBrowserHistoryAndStoredData(attributes, "microsoftedge.exe");
                     cookieCount = GetEdgeCookieCount();
-                    clearedCookies += (getEdgeCookieCountValue - cookieCount);
+                    clearedCookies += (edgeCookieCount - cookieCount);
                 }
                 // A browser whose count rises during clearing adds a negative amount to the total,
                 // so a negative total is reported as 0.

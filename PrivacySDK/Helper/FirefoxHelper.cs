@@ -36,16 +36,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                int MAX_BUFFER = 500;
+                int bufferSize = 500;
                 byte[] bytes;
                 int bytesReturned;
                 while (true)
                 {
-                    bytes = new byte[MAX_BUFFER];
-                    bytesReturned = GetPrivateProfileString(0, "", "", bytes, MAX_BUFFER, ffProfile);
+                    bytes = new byte[bufferSize];
+                    bytesReturned = GetPrivateProfileString(0, "", "", bytes, bufferSize, ffProfile);
                     // A return of size minus 2 means the list was cut off, so the buffer doubles
                     // (500, 1000, 2000...) until the whole list fits.
-                    if (bytesReturned < (MAX_BUFFER - 2))
+                    if (bytesReturned < (bufferSize - 2))
                     {
                         // The final terminating null is dropped before splitting on null
                         // characters; for example "General\0Profile0\0\0" comes back as 15 bytes
@@ -54,7 +54,7 @@ namespace PrivacySDK.Helper
                         string[] result = System.Text.Encoding.ASCII.GetString(bytes, 0, bytesReturned - (bytesReturned > 0 ? 1 : 0)).Split(Convert.ToChar(0));
                         return result;
                     }
-                    MAX_BUFFER *= 2;
+                    bufferSize *= 2;
                 }
             }
             catch (Exception ex)
@@ -68,19 +68,19 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                int MAX_BUFFER = 500;
+                int bufferSize = 500;
                 byte[] bytes;
                 int bytesReturned;
                 while (true)
                 {
-                    bytes = new byte[MAX_BUFFER];
-                    bytesReturned = GetPrivateProfileString(section, 0, "", bytes, MAX_BUFFER, ffProfile);
-                    if (bytesReturned < (MAX_BUFFER - 2))
+                    bytes = new byte[bufferSize];
+                    bytesReturned = GetPrivateProfileString(section, 0, "", bytes, bufferSize, ffProfile);
+                    if (bytesReturned < (bufferSize - 2))
                     {
                         string[] result = System.Text.Encoding.ASCII.GetString(bytes, 0, bytesReturned - (bytesReturned > 0 ? 1 : 0)).Split(Convert.ToChar(0));
                         return result;
                     }
-                    MAX_BUFFER *= 2;
+                    bufferSize *= 2;
                 }
             }
             catch (Exception ex)
@@ -94,18 +94,18 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                int MAX_BUFFER = 250;
+                int bufferSize = 250;
                 StringBuilder returnString;
                 while (true)
                 {
-                    returnString = new StringBuilder(MAX_BUFFER);
+                    returnString = new StringBuilder(bufferSize);
                     // For a single value, truncation is signalled by a return of size minus 1, so
                     // that is the limit checked here.
-                    if (GetPrivateProfileString(section, entry, "", returnString, MAX_BUFFER, ffProfile) < MAX_BUFFER - 1)
+                    if (GetPrivateProfileString(section, entry, "", returnString, bufferSize, ffProfile) < bufferSize - 1)
                     {
                         return returnString.ToString();
                     }
-                    MAX_BUFFER *= 2;
+                    bufferSize *= 2;
                 }
             }
             catch (Exception ex)

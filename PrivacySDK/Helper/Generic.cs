@@ -91,14 +91,14 @@ namespace PrivacySDK.Helper
 
                 // A browser counts as installed only if GetBrowsers returns it; a null list is
                 // treated as no browsers installed.
-                var isInstalled = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out var currentActive);
-                var isValidBrowsers = isInstalled?.Any(a => a.Browser == Browsers.Chrome) ?? false;
-                var isValidFF = isInstalled?.Any(a => a.Browser == Browsers.Firefox) ?? false;
-                var isValidEdge = isInstalled?.Any(a => a.Browser == Browsers.Edge) ?? false;
-                var isValidIE = isInstalled?.Any(a => a.Browser == Browsers.InternetExplorer) ?? false;
-                var isValidOpera = isInstalled?.Any(a => a.Browser == Browsers.Opera) ?? false;
+                var installedBrowsers = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out var currentActive);
+                var isValidChrome = installedBrowsers?.Any(a => a.Browser == Browsers.Chrome) ?? false;
+                var isValidFF = installedBrowsers?.Any(a => a.Browser == Browsers.Firefox) ?? false;
+                var isValidEdge = installedBrowsers?.Any(a => a.Browser == Browsers.Edge) ?? false;
+                var isValidIE = installedBrowsers?.Any(a => a.Browser == Browsers.InternetExplorer) ?? false;
+                var isValidOpera = installedBrowsers?.Any(a => a.Browser == Browsers.Opera) ?? false;
                 // for cookie
-                if (!isValidBrowsers)
+                if (!isValidChrome)
                 {
                     // Settings for a browser that is not installed are forced off so that they
                     // cannot count toward a later score.
@@ -123,11 +123,11 @@ namespace PrivacySDK.Helper
                 // The browser share is granted once if at least one browser is installed; each
                 // installed browser whose protection is off then takes back 6 (with VPN) or 10
                 // (without).
-                if (isValidBrowsers || isValidFF || isValidOpera || isValidIE || isValidEdge)
+                if (isValidChrome || isValidFF || isValidOpera || isValidIE || isValidEdge)
                 {
                     score += isVpnToConsider ? 30 : 50;
                 }
-                if (isValidBrowsers && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesCH]))
+                if (isValidChrome && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesCH]))
                 {
                     score -= isVpnToConsider ? 6 : 10;
                 }
@@ -153,7 +153,7 @@ namespace PrivacySDK.Helper
                 if (!Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesCH]) && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesFF]) &&
                     !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesOPERA]) && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesIE]) && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesEDGE]))
                 {
-                    if (!isValidBrowsers) score -= isVpnToConsider ? 6 : 10;
+                    if (!isValidChrome) score -= isVpnToConsider ? 6 : 10;
                     if (!isValidFF) score -= isVpnToConsider ? 6 : 10;
                     if (!isValidOpera) score -= isVpnToConsider ? 6 : 10;
                     if (!isValidIE) score -= isVpnToConsider ? 6 : 10;
@@ -217,12 +217,12 @@ namespace PrivacySDK.Helper
                             score += 30;
                     }
                 }
-                var isInstalled = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out var currentActive);
-                var isValidChrome = isInstalled?.Any(a => a.Browser == Browsers.Chrome) ?? false;
-                var isValidFF = isInstalled?.Any(a => a.Browser == Browsers.Firefox) ?? false;
-                var isValidEdge = isInstalled?.Any(a => a.Browser == Browsers.Edge) ?? false;
-                var isValidIE = isInstalled?.Any(a => a.Browser == Browsers.InternetExplorer) ?? false;
-                var isValidOpera = isInstalled?.Any(a => a.Browser == Browsers.Opera) ?? false;
+                var installedBrowsers = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out var currentActive);
+                var isValidChrome = installedBrowsers?.Any(a => a.Browser == Browsers.Chrome) ?? false;
+                var isValidFF = installedBrowsers?.Any(a => a.Browser == Browsers.Firefox) ?? false;
+                var isValidEdge = installedBrowsers?.Any(a => a.Browser == Browsers.Edge) ?? false;
+                var isValidIE = installedBrowsers?.Any(a => a.Browser == Browsers.InternetExplorer) ?? false;
+                var isValidOpera = installedBrowsers?.Any(a => a.Browser == Browsers.Opera) ?? false;
                 // Unlike the Talnenia path, missing browsers also have their cookie clear interval
                 // reset to "0", and this happens before the values are read below.
                 if (!isValidChrome)
@@ -265,7 +265,7 @@ namespace PrivacySDK.Helper
                 // Read after the resets, so a missing browser always shows "false" and "0" here.
                 var configs = PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValues(configParameters);
                 // Granted once when any browser is installed, regardless of which one.
-                if (isInstalled?.Any() ?? false)
+                if (installedBrowsers?.Any() ?? false)
                     score += isVpnToConsider ? 60 : 80; // for cookie
                 if (isValidChrome && !Convert.ToBoolean(configs[ConfigKey.GlobalFGChangesCH]))
                 {

@@ -78,7 +78,7 @@ namespace PrivacySDK.Helper
                 }
                 else // When Process Is Availble
                 {
-                    bool isProcessAvailble = false;
+                    bool isProcessAvailable = false;
                     try
                     {
                         Process[] netFilterProcess = Process.GetProcesses();
@@ -87,14 +87,14 @@ namespace PrivacySDK.Helper
                         // a filter started elsewhere is not started twice.
                         if (netFilterProcess.Any(pr => pr.Id == FilterProcessID) || netFilterProcess.Any(pr => pr.ProcessName == FilterProcessName))
                         {
-                            isProcessAvailble = true;
+                            isProcessAvailable = true;
                         }
                     }
                     catch (Exception) { }
 
                     // If listing processes threw, the filter is treated as not running and is
                     // started again.
-                    if (!isProcessAvailble)
+                    if (!isProcessAvailable)
                     {
                         using (Process filter = Process.Start(new ProcessStartInfo()
                         {
@@ -136,8 +136,8 @@ namespace PrivacySDK.Helper
                     // closes itself once it is set. The event is created here if it does not exist
                     // yet and closed again once set, and the call returns true without waiting for
                     // the exit.
-                    using (EventWaitHandle notEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose()))
-                        notEvent.Set();
+                    using (EventWaitHandle closeEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose()))
+                        closeEvent.Set();
                 }
                 else
                 {
@@ -168,27 +168,27 @@ namespace PrivacySDK.Helper
                 {
                     // The 32-bit view of the Run key is tried first, and the native key is used
                     // when it is missing, as on 32-bit Windows.
-                    Microsoft.Win32.RegistryKey taskScheduler = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                    Microsoft.Win32.RegistryKey runKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
-                    if (taskScheduler == null)
+                    if (runKey == null)
                     {
-                        taskScheduler = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                        runKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                     }
                     // Disabling writes a single space instead of deleting the value, so the Run
                     // entry stays present but empty.
-                    taskScheduler.SetValue("CalriVo", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\CalriVoStart.lnk\"" : " ");
-                    taskScheduler.Close();
+                    runKey.SetValue("CalriVo", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\CalriVoStart.lnk\"" : " ");
+                    runKey.Close();
                 }
                 else
                 {
-                    string filterLocationPath = PrivacyCore.PrivacyCore.Instance.Product == Products.AVGO ?
+                    string installLocation = PrivacyCore.PrivacyCore.Instance.Product == Products.AVGO ?
                         PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue("InstallLocation").String() :
                         PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallLocation").String();
 
                     // /K keeps the console open after create, which is why the create path kills
                     // the process below; /C lets delete exit on its own so it can be waited on.
-                    string schtaskString = isTrue == true ?
-                        "/K schtasks /create /xml \"" + filterLocationPath.Replace("\"", "") + "\\" + PrivacyCore.PrivacyCore.Instance?.GetFileNameForSystemStart() + ".xml\" /TN \\Microsoft\\Windows\\" + PrivacyCore.PrivacyCore.Instance?.GetAppFolderName() + @"\" + PrivacyCore.PrivacyCore.Instance?.GetFileNameForSystemStart() + " /f" :
+                    string schtaskString = isTrue ?
+                        "/K schtasks /create /xml \"" + installLocation.Replace("\"", "") + "\\" + PrivacyCore.PrivacyCore.Instance?.GetFileNameForSystemStart() + ".xml\" /TN \\Microsoft\\Windows\\" + PrivacyCore.PrivacyCore.Instance?.GetAppFolderName() + @"\" + PrivacyCore.PrivacyCore.Instance?.GetFileNameForSystemStart() + " /f" :
                         "/C schtasks /delete /TN \\Microsoft\\Windows\\" + PrivacyCore.PrivacyCore.Instance?.GetAppFolderName() + @"\" + PrivacyCore.PrivacyCore.Instance?.GetFileNameForSystemStart() + " /f";
 
                     Process process = new Process();
@@ -203,7 +203,7 @@ namespace PrivacySDK.Helper
                     // The runas verb asks for elevation because schtasks writes under the
                     // Microsoft\Windows task folder.
                     process.Start();
-                    if (isTrue == false)
+                    if (!isTrue)
                     {
                         process.WaitForExit();
                         process.Close();
