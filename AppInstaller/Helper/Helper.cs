@@ -111,7 +111,7 @@ namespace AppInstaller.Helper
         /// </summary>
         public static int GetDefaultLanguageCode()
         {
-            int defaultCode = 1033;
+            int defaultCode = (int)PrivacyCore.Models.Enum.Language.English;
             try
             {
                 int langCode = PrivacyCore.PrivacyCore.Instance.GetLanguageCode();
